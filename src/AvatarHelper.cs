@@ -207,7 +207,7 @@ namespace Pushy3D
 
             // Avatar walking stuff
             if (direction.Length() > 0.5f &&
-                Pushy3D.currentGameState == GameState.Playing &&
+                Pushy3D.currentGameState == Pushy3D.GameState.Playing &&
                 currentType != AnimationType.Push &&
                 currentType != AnimationType.Faint &&
                 currentType != AnimationType.StuckInWeb && 

@@ -154,7 +154,7 @@ namespace Pushy3D
 
         public void Draw(GameTime gameTime, GraphicsDeviceManager graphics, SpriteBatch spritebatch)
         {
-           
+            plane.DrawReflectionMap(RenderReflection);
             float elapsedTime = (float)gameTime.ElapsedGameTime.TotalSeconds;
             Matrix world = Matrix.CreateTranslation(new Vector3(0f, -105.0f, -210f));
             // This camera matrix is used only for the reflecting plane; the tiles are drawn with
@@ -184,9 +184,8 @@ namespace Pushy3D
 
             // SpriteBatch changes these render states, so depth testing is restored and blending
             // turned off before drawing 3D tiles.
-            graphics.GraphicsDevice.RenderState.DepthBufferEnable = true;
-            graphics.GraphicsDevice.RenderState.AlphaBlendEnable = false;
-            graphics.GraphicsDevice.RenderState.AlphaTestEnable = false;
+            graphics.GraphicsDevice.DepthStencilState = DepthStencilState.Default;
+            graphics.GraphicsDevice.BlendState = BlendState.Opaque;
 
             // Now let's draw the 3D from tip to tail
 

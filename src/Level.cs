@@ -102,14 +102,11 @@ namespace Pushy3D
                     //This will render the normal-mapping version of the world.
                     Pushy3D.Effect_NormalMapping.CurrentTechnique = Pushy3D.Effect_NormalMapping.Techniques["NormalMapping"];
 
-                    //Start the current technique (will only have one pass).
-                    Pushy3D.Effect_NormalMapping.Begin();
 
                     // Every mesh is drawn once per pass, so a technique with more passes would
                     // draw the level again for each one.
                     foreach (EffectPass pass in Pushy3D.Effect_NormalMapping.CurrentTechnique.Passes)
                     {
-                        pass.Begin();
 
                         //For each mesh in the world model.
                         foreach (ModelMesh mesh in model.Meshes)
@@ -153,21 +150,18 @@ namespace Pushy3D
                                 Pushy3D.Effect_NormalMapping.Parameters["A"].SetValue(0.5f);
 
                                 //Set the vertices to draw.
-                                graphics.Vertices[0].SetSource(mesh.VertexBuffer, part.StreamOffset, part.VertexStride);
-                                graphics.Indices = mesh.IndexBuffer;
+                                pass.Apply();
+                                graphics.SetVertexBuffer(part.VertexBuffer);
+                                graphics.Indices = part.IndexBuffer;
 
                                 //Draw the set of vertices.
                                 graphics.DrawIndexedPrimitives(Microsoft.Xna.Framework.Graphics.PrimitiveType.TriangleList,
-                                    part.BaseVertex, 0, part.NumVertices, part.StartIndex, part.PrimitiveCount);
+                                    part.VertexOffset, 0, part.NumVertices, part.StartIndex, part.PrimitiveCount);
                             }
                         }
 
-                        //Stop the effect pass.
-                        pass.End();
                     }
 
-                    //Stop the effect technique.
-                    Pushy3D.Effect_NormalMapping.End();
                 }
             }
             // extras_1 is drawn after whichever path drew the model. Its world matrix leaves out
@@ -321,13 +315,10 @@ namespace Pushy3D
                     //This will render the normal-mapping version of the world.
                     Pushy3D.Effect_NormalMapping.CurrentTechnique = Pushy3D.Effect_NormalMapping.Techniques["NormalMapping"];
 
-                    //Start the current technique (will only have one pass).
-                    Pushy3D.Effect_NormalMapping.Begin();
 
                     // Each pass redraws every mesh, as in the other overload.
                     foreach (EffectPass pass in Pushy3D.Effect_NormalMapping.CurrentTechnique.Passes)
                     {
-                        pass.Begin();
 
                         //For each mesh in the world model.
                         foreach (ModelMesh mesh in model.Meshes)
@@ -371,21 +362,18 @@ namespace Pushy3D
                                 Pushy3D.Effect_NormalMapping.Parameters["A"].SetValue(0.5f);
 
                                 //Set the vertices to draw.
-                                graphics.Vertices[0].SetSource(mesh.VertexBuffer, part.StreamOffset, part.VertexStride);
-                                graphics.Indices = mesh.IndexBuffer;
+                                pass.Apply();
+                                graphics.SetVertexBuffer(part.VertexBuffer);
+                                graphics.Indices = part.IndexBuffer;
 
                                 //Draw the set of vertices.
                                 graphics.DrawIndexedPrimitives(Microsoft.Xna.Framework.Graphics.PrimitiveType.TriangleList,
-                                    part.BaseVertex, 0, part.NumVertices, part.StartIndex, part.PrimitiveCount);
+                                    part.VertexOffset, 0, part.NumVertices, part.StartIndex, part.PrimitiveCount);
                             }
                         }
 
-                        //Stop the effect pass.
-                        pass.End();
                     }
 
-                    //Stop the effect technique.
-                    Pushy3D.Effect_NormalMapping.End();
                 }
             }
             // Drawn after the model whatever path ran, as in the other overload.

@@ -216,6 +216,7 @@ namespace Pushy3D
         /// <param name="gameTime">Used for drawing animation speed etc.</param>
         public void Draw(GameTime gameTime, GraphicsDeviceManager graphics, SpriteBatch spritebatch)
         {
+            plane.DrawReflectionMap(RenderReflection);
             float delta = (float) gameTime.ElapsedGameTime.TotalSeconds;
 
             #region Matrices
@@ -240,9 +241,8 @@ namespace Pushy3D
 
             // SpriteBatch leaves depth off and blending on; the 3D tiles need depth testing and
             // opaque drawing restored.
-            graphics.GraphicsDevice.RenderState.DepthBufferEnable = true;
-            graphics.GraphicsDevice.RenderState.AlphaBlendEnable = false;
-            graphics.GraphicsDevice.RenderState.AlphaTestEnable = false;
+            graphics.GraphicsDevice.DepthStencilState = DepthStencilState.Default;
+            graphics.GraphicsDevice.BlendState = BlendState.Opaque;
 
             // Tiles are drawn from last to first.
             for (int i = Tiles.Count - 1; i > -1; i--)

@@ -168,7 +168,7 @@ namespace Pushy3D
         public void Draw(SpriteBatch spritebatch)
         {
             //Begin Drawing
-            spritebatch.Begin(SpriteBlendMode.AlphaBlend);
+            spritebatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
             // The backdrop is scaled around the screen centre (640, 360), so menuScale grows or
             // shrinks it evenly in all directions.
             spritebatch.Draw(texture, new Vector2(640, 360), new Rectangle(0, 0, 1280, 720), new Color(255, 255, 255, bgTextureAlpha), 0f, new Vector2(640, 360), Pushy3D.menuScale, SpriteEffects.None, 0f);

@@ -6,9 +6,6 @@ using Microsoft.Xna.Framework.Input;
 
 using SkinnedModel;
 
-using Pushy3D.Gameplay;
-using Pushy3D.Gameplay.Objects;
-using Pushy3D.Elements.Cameras;
 #endregion
 
 namespace Pushy3D

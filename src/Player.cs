@@ -5,7 +5,7 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Media;
 
-using AvatarCustomAnimation;
+using CustomAvatarAnimation;
 
 namespace Pushy3D
 {
@@ -61,7 +61,7 @@ namespace Pushy3D
                 {
                     foreach (BasicEffect effect in mesh.Effects)
                     {
-                        effect.TextureEnabled = FrequentlyUsed.enableTextures;
+                        effect.TextureEnabled = Pushy3D.enableTextures;
 
                         // EnableDefaultLighting turns on all three directional lights. The flags
                         // below only replace direction and colour, so a false flag leaves that
@@ -69,22 +69,22 @@ namespace Pushy3D
                         effect.EnableDefaultLighting();
                         effect.SpecularColor = new Vector3(1, 1, 1);
                         effect.PreferPerPixelLighting = true;
-                        effect.AmbientLightColor = FrequentlyUsed.AmbientLighting;
+                        effect.AmbientLightColor = Pushy3D.AmbientLighting;
 
-                        if (FrequentlyUsed.useLight1)
+                        if (Pushy3D.useLight1)
                         {
-                            effect.DirectionalLight0.Direction = FrequentlyUsed.LightDirection0;
-                            effect.DirectionalLight0.DiffuseColor = FrequentlyUsed.LightDiffuse0;
+                            effect.DirectionalLight0.Direction = Pushy3D.LightDirection0;
+                            effect.DirectionalLight0.DiffuseColor = Pushy3D.LightDiffuse0;
                         }
-                        if (FrequentlyUsed.useLight2)
+                        if (Pushy3D.useLight2)
                         {
-                            effect.DirectionalLight1.Direction = FrequentlyUsed.LightDirection1;
-                            effect.DirectionalLight1.DiffuseColor = FrequentlyUsed.LightDiffuse1;
+                            effect.DirectionalLight1.Direction = Pushy3D.LightDirection1;
+                            effect.DirectionalLight1.DiffuseColor = Pushy3D.LightDiffuse1;
                         }
-                        if (FrequentlyUsed.useLight3)
+                        if (Pushy3D.useLight3)
                         {
-                            effect.DirectionalLight2.Direction = FrequentlyUsed.LightDirection2;
-                            effect.DirectionalLight2.DiffuseColor = FrequentlyUsed.LightDiffuse2;
+                            effect.DirectionalLight2.Direction = Pushy3D.LightDirection2;
+                            effect.DirectionalLight2.DiffuseColor = Pushy3D.LightDiffuse2;
                         }
 
 
@@ -100,9 +100,10 @@ namespace Pushy3D
                             Matrix.CreateTranslation(this.position) * worldMatrix;
 
                         effect.World = this.world;
-                        effect.Projection = FrequentlyUsed.cameraProjectionMatrix;
+                        effect.Projection = Pushy3D.cameraProjectionMatrix;
                         effect.View = viewMatrix;
                     }
+                    mesh.Draw();
                 }
             }
 
@@ -136,7 +137,7 @@ namespace Pushy3D
 
 
                         effect.Parameters["View"].SetValue(viewMatrix);
-                        effect.Parameters["Projection"].SetValue(FrequentlyUsed.cameraProjectionMatrix);
+                        effect.Parameters["Projection"].SetValue(Pushy3D.cameraProjectionMatrix);
                     }
 
                     mesh.Draw();

@@ -27,22 +27,22 @@ namespace Pushy3D
         {
             ScreenCaptureData recordData = new ScreenCaptureData();
 
-            ResolveTexture2D screenshot = new ResolveTexture2D(
+            Texture2D screenshot = new Texture2D(
                 graphics.GraphicsDevice,
                 graphics.GraphicsDevice.PresentationParameters.BackBufferWidth,
-                graphics.GraphicsDevice.PresentationParameters.BackBufferHeight,
-                1,
-                graphics.GraphicsDevice.DisplayMode.Format);
-            graphics.GraphicsDevice.ResolveBackBuffer(screenshot);
+                graphics.GraphicsDevice.PresentationParameters.BackBufferHeight);
+            Color[] backBuffer = new Color[screenshot.Width * screenshot.Height];
+            graphics.GraphicsDevice.GetBackBufferData(backBuffer);
+            screenshot.SetData(backBuffer);
 
             MyScreenShot = screenshot;
             // takes backbuffer and makes it a smaller size
             RenderTarget2D renderTarget = new RenderTarget2D(
                 graphics.GraphicsDevice,
-                320, 200, 1,
-                graphics.GraphicsDevice.DisplayMode.Format);
+                320, 200, false,
+                SurfaceFormat.Color, DepthFormat.None);
 
-            graphics.GraphicsDevice.SetRenderTarget(0, renderTarget);
+            graphics.GraphicsDevice.SetRenderTarget(renderTarget);
             graphics.GraphicsDevice.Clear(Color.White);
             spriteBatch.Begin();
             spriteBatch.Draw(MyScreenShot, new Rectangle(0, 0, 320, 200), Color.White);
@@ -50,10 +50,10 @@ namespace Pushy3D
 
             // The full-size copy is already drawn into the thumbnail and is no longer needed.
             MyScreenShot.Dispose();
-            // The target must be unbound before GetTexture returns its contents.
-            graphics.GraphicsDevice.SetRenderTarget(0, null);
+            // The target must be unbound before its contents are read.
+            graphics.GraphicsDevice.SetRenderTarget(null);
 
-            MyScreenShot = renderTarget.GetTexture();
+            MyScreenShot = renderTarget;
 
             // The thumbnail is 320x200, so this holds 64,000 packed pixels.
             recordData.ScreenShot = new uint[MyScreenShot.Width * MyScreenShot.Height];
@@ -111,7 +111,7 @@ namespace Pushy3D
 
             reader.Close();
             // Size is fixed at 320x200, so the stored count must be 64,000 for SetData to match.
-            MyScreenShot = new Texture2D(graphics.GraphicsDevice,320,200,1,TextureUsage.AutoGenerateMipMap,graphics.GraphicsDevice.DisplayMode.Format);
+            MyScreenShot = new Texture2D(graphics.GraphicsDevice,320,200,false,SurfaceFormat.Color);
             MyScreenShot.SetData(recordData.ScreenShot);
 
             stream.Close();

@@ -36,11 +36,11 @@ namespace Pushy3D
             renderTarget1 = new RenderTarget2D(device,
                                               device.Viewport.Width,
                                               device.Viewport.Height,
-                                              1, device.DisplayMode.Format);
+                                              false, SurfaceFormat.Color, DepthFormat.Depth24);
             renderTarget2 = new RenderTarget2D(device,
                                               device.Viewport.Width,
                                               device.Viewport.Height,
-                                              1, device.DisplayMode.Format);
+                                              false, SurfaceFormat.Color, DepthFormat.Depth24);
         }
 
         public void LoadContent(ContentManager content)
@@ -56,7 +56,7 @@ namespace Pushy3D
         public void DrawRed()
         {
             factor = 1f;
-            device.SetRenderTarget(0, renderTarget1);
+            device.SetRenderTarget(renderTarget1);
             device.Clear(Color.CornflowerBlue);
             stereo.Parameters["View"].SetValue(Pushy3D.cameraViewMatrix);
             stereo.Parameters["Projection"].SetValue(Pushy3D.cameraProjectionMatrix); 
@@ -67,7 +67,7 @@ namespace Pushy3D
 
         public void DrawCyan()
         {
-            device.SetRenderTarget(0, renderTarget2);
+            device.SetRenderTarget(renderTarget2);
             device.Clear(Color.CornflowerBlue);
             stereo.Parameters["View"].SetValue(Pushy3D.cameraViewMatrix);
             stereo.Parameters["Projection"].SetValue(Pushy3D.cameraProjectionMatrix); 
@@ -78,28 +78,23 @@ namespace Pushy3D
         public void DrawFinal()
         {
             // The back buffer must be bound again before the targets' textures are read.
-            device.SetRenderTarget(0, null);
+            device.SetRenderTarget(null);
             // The Combine shader reads the red view from sampler 1. SpriteBatch feeds the cyan
             // view through sampler 0.
-            device.Textures[1] = renderTarget1.GetTexture();
-            DrawQuad(renderTarget2.GetTexture(), combine);
+            device.Textures[1] = renderTarget1;
+            DrawQuad(renderTarget2, combine);
         }
 
         private void DrawQuad(Texture2D texture, Effect effect)
         {
-            effect.Begin();
-            // No blending, so the combined image fully replaces the back buffer. SaveState
-            // restores device state afterwards.
-            spriteBatch.Begin(SpriteBlendMode.None, SpriteSortMode.Deferred,
-                              SaveStateMode.SaveState);
+            // No blending, so the combined image fully replaces the back buffer.
+            spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.Opaque);
             foreach (EffectPass pass in effect.CurrentTechnique.Passes)
             {
-                pass.Begin();
+                pass.Apply();
                 spriteBatch.Draw(texture, Vector2.Zero, Color.White);
-                pass.End();
             }
             spriteBatch.End();
-            effect.End();
         }
 
         private enum eye

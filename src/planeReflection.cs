@@ -42,7 +42,7 @@ namespace Pushy3D
             this.device = device;
 
             // Fixed 512×512 with one level, regardless of back-buffer size.
-            reflectionRT = new RenderTarget2D(device, 512, 512, 1, SurfaceFormat.Color);
+            reflectionRT = new RenderTarget2D(device, 512, 512, false, SurfaceFormat.Color, DepthFormat.Depth24);
             effect = content.Load<Effect>("Effects/Reflection");
             floorMap = content.Load<Texture2D>("Textures/checkerBoard");
             spotLight = content.Load<Texture2D>("Textures/spotlight");
@@ -85,18 +85,12 @@ namespace Pushy3D
 
             Plane clipPlane = new Plane(planeCoeff);
 
-            // Clipping is enabled only around the reflection render and disabled afterwards, so
-            // the main pass is not clipped.
-            device.ClipPlanes[0].Plane = clipPlane;
-            device.ClipPlanes[0].IsEnabled = true;
-            device.SetRenderTarget(0, reflectionRT);
+            device.SetRenderTarget(reflectionRT);
             device.Clear(ClearOptions.Target | ClearOptions.DepthBuffer, Color.Black, 1, 0);
              render(reflectionViewMatrix, reflectionCameraPosition);
-            // The render target must be unset before GetTexture; otherwise the texture cannot be
-            // read.
-            device.SetRenderTarget(0, null);
-            reflectionMap = (Texture2D)reflectionRT.GetTexture();
-            device.ClipPlanes[0].IsEnabled = false;
+            // The render target must be unset before it is read as a texture.
+            device.SetRenderTarget(null);
+            reflectionMap = reflectionRT;
             
         }
 
@@ -118,16 +112,12 @@ namespace Pushy3D
                 effect.Parameters["maskMap"].SetValue(spotLight);
                 effect.Parameters["normalMap"].SetValue(normal);
 
-                effect.Begin();
                 foreach (EffectPass pass in effect.CurrentTechnique.Passes)
                 {
-                    pass.Begin();
-                    device.VertexDeclaration = new VertexDeclaration(device, VertexPositionTexture.VertexElements);
+                    pass.Apply();
                     // Two primitives use all six vertices.
                     device.DrawUserPrimitives(PrimitiveType.TriangleList, planeVertices, 0, 2);
-                    pass.End();
                 }
-                effect.End();
         }
 
         /// <summary>
