@@ -1,0 +1,115 @@
+using System;
+using System.Collections.Generic;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Net;
+using Microsoft.Xna.Framework.Storage;
+using Xunit;
+
+namespace Pushy3D.Tests
+{
+    public class HighscoreTests
+    {
+        [Fact]
+        public void EncodeDecodeRoundTripsAndRejectsASemicolonInTheName()
+        {
+            Highscore h = new Highscore { When = new DateTime(2026, 1, 2, 3, 4, 5), Gamer = "Ann", Score = 1200, Message = "stage 2" };
+            Highscore back = new Highscore();
+            Assert.True(back.Decode(h.Encode()));
+            Assert.Equal(0, h.CompareTo(back));
+            Assert.Equal("stage 2", back.Message);
+            h.Gamer = "A;nn";
+            Assert.False(new Highscore().Decode(h.Encode()));
+        }
+
+        [Fact]
+        public void CompareToOrdersByScoreThenTime()
+        {
+            DateTime t = new DateTime(2026, 5, 1);
+            Highscore low = new Highscore { When = t.AddDays(1), Gamer = "A", Score = 10 };
+            Highscore high = new Highscore { When = t, Gamer = "A", Score = 20 };
+            Highscore highLater = new Highscore { When = t.AddHours(1), Gamer = "A", Score = 20 };
+            List<Highscore> list = new List<Highscore> { low, high, highLater };
+            list.Sort();
+            Assert.Equal(new[] { highLater, high, low }, list);
+        }
+
+        [Fact]
+        public void EntriesTravelThroughTheSessionAndMergeOnce()
+        {
+            HighscoreComponent component = new HighscoreComponent(GameFixture.Game);
+            int before = component.Highscores.Count;
+            Highscore a = component.PostHighscore("Ann", 500, "hi");
+            Highscore b = component.PostHighscore("Bob", 700, "yo");
+            component.Update(GameFixture.Frame);
+            component.Update(GameFixture.Frame);
+            Assert.Equal(before + 2, component.Highscores.Count);
+            Assert.True(component.Highscores.IndexOf(b) < component.Highscores.IndexOf(a));
+
+            NetworkSession session = NetworkSession.Create();
+            PacketWriter writer = new PacketWriter();
+            Assert.True(a.Write(writer));
+            session.LocalGamers[0].SendData(writer, SendDataOptions.ReliableInOrder);
+            session.Update();
+            PacketReader reader = new PacketReader();
+            NetworkGamer sender;
+            session.LocalGamers[0].ReceiveData(reader, out sender);
+            Highscore got = new Highscore();
+            Assert.True(got.Read(reader));
+            Assert.Equal(0, a.CompareTo(got));
+            Assert.Equal("hi", got.Message);
+        }
+
+        [Fact]
+        public void SaveStatsPutsAHigherScoreFirstAndTiesAfter()
+        {
+            HighscoreSaver saver = new HighscoreSaver();
+            using (StorageContainer container = Pushy3D.storageDevice.OpenContainer("Pushy3D"))
+            {
+                saver.EraseStats("order", container);
+                foreach (int score in new[] { 300, 500, 300 })
+                    saver.SaveStats("order", new HighscoreData { score = score, scoreOwner = "P" + score }, container);
+                saver.SaveStats("order", new HighscoreData { score = 300, scoreOwner = "tie" }, container);
+                List<HighscoreData> list = saver.LoadStats("order", container);
+                Assert.Equal(new[] { 500, 300, 300, 300 }, list.ConvertAll(d => d.score));
+                Assert.Equal("tie", list[3].scoreOwner);
+            }
+        }
+
+        [Fact]
+        public void PageShowsTheLocalEntriesInOrderWithThePlayersEntryRed()
+        {
+            Pushy3D game = GameFixture.Game;
+            HighscoreData mine = new HighscoreData { score = 400, scoreOwner = "Me", day = 1, month = 2, year = 2026 };
+            using (StorageContainer container = Pushy3D.storageDevice.OpenContainer("Pushy3D"))
+            {
+                HighscoreSaver saver = new HighscoreSaver();
+                saver.EraseStats("highscores", container);
+                saver.SaveStats("highscores", new HighscoreData { score = 900, scoreOwner = "Top", day = 1, month = 2, year = 2026 }, container);
+                saver.SaveStats("highscores", mine, container);
+            }
+            Pushy3D.p1HighscoreString = Pushy3D.LocalEntry(mine);
+            game.ShowHighscores(true);
+            game.RunOneFrame();
+            Color[] pixels = new Color[1280 * 720];
+            game.GraphicsDevice.GetBackBufferData(pixels);
+            int line = Pushy3D.menuFont.LineSpacing;
+            Assert.True(RedPixels(pixels, 360 - 2 + line, line) > 20, "own entry drawn red");
+            Assert.Equal(0, RedPixels(pixels, 360 - 2, line));
+            game.EnterMainMenu();
+        }
+
+        static int RedPixels(Color[] pixels, int top, int height)
+        {
+            int count = 0;
+            for (int y = top; y < top + height; y++)
+                for (int x = 200; x < 900; x++)
+                {
+                    Color c = pixels[y * 1280 + x];
+                    if (c.R > 200 && c.G < 60 && c.B < 60)
+                        count++;
+                }
+            return count;
+        }
+    }
+}
