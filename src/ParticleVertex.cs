@@ -33,12 +33,12 @@ namespace Pushy3D
         /// TextureCoordinate0.
         /// </summary>
         public static readonly VertexElement[] VertexElements =new VertexElement[]{
-            new VertexElement(0, 0, VertexElementFormat.Vector3, VertexElementMethod.Default, VertexElementUsage.Position, 0),
+            new VertexElement(0, VertexElementFormat.Vector3, VertexElementUsage.Position, 0),
 
-            new VertexElement(0, 12, VertexElementFormat.Vector3, VertexElementMethod.Default, VertexElementUsage.Normal, 0),
+            new VertexElement(12, VertexElementFormat.Vector3, VertexElementUsage.Normal, 0),
 
-            new VertexElement(0, 24, VertexElementFormat.Color, VertexElementMethod.Default, VertexElementUsage.Color, 0),
+            new VertexElement(24, VertexElementFormat.Color, VertexElementUsage.Color, 0),
 
-            new VertexElement(0, 28, VertexElementFormat.Single, VertexElementMethod.Default, VertexElementUsage.TextureCoordinate, 0),};
+            new VertexElement(28, VertexElementFormat.Single, VertexElementUsage.TextureCoordinate, 0),};
     }
 }
