@@ -81,7 +81,7 @@ namespace Pushy3D
             device.SetRenderTarget(null);
             // The Combine shader reads the red view from sampler 1. SpriteBatch feeds the cyan
             // view through sampler 0.
-            device.Textures[1] = renderTarget1;
+            combine.Parameters["LeftView"].SetValue(renderTarget1);
             DrawQuad(renderTarget2, combine);
         }
 
