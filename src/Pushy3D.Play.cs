@@ -313,7 +313,12 @@ namespace Pushy3D
             Player p = players[i];
             int pad = (int)controllingPlayer[i];
             p.SpeedupTimer = Math.Max(0, p.SpeedupTimer - dt);
-            p.stuckInWebTimer = Math.Max(0, p.stuckInWebTimer - dt);
+            if (p.stuckInWebTimer > 0 && (p.stuckInWebTimer -= dt) <= 0)
+            {
+                // Let go: the web's animation ends with it.
+                p.stuckInWebTimer = 0;
+                p.avatar.PlayRandomIdle();
+            }
             if (p.RespawnTimer > 0)
             {
                 p.RespawnTimer -= dt;
@@ -822,11 +827,11 @@ namespace Pushy3D
                 spriteBatch.DrawString(menuFont, "Stage clear!", new Vector2(560, 330), Color.Yellow);
             if (showingTutorial)
             {
-                spriteBatch.Draw(tutorialTexture, new Rectangle(320, 180, 640, 360), Color.White);
+                spriteBatch.Draw(tutorialTexture, new Rectangle(240, 180, 800, 360), Color.White);
                 string[] help = { "Push blocks into the enemies to crush them.", "Clear every enemy to finish the stage.",
                     "Arrows / left stick: walk", "Space / A: push", "Enter / A: start" };
                 for (int n = 0; n < help.Length; n++)
-                    spriteBatch.DrawString(menuFont, help[n], new Vector2(360, 220 + n * 56), Color.Black);
+                    spriteBatch.DrawString(menuFont, help[n], new Vector2(280, 220 + n * 56), Color.Black);
             }
             spriteBatch.End();
         }
