@@ -249,13 +249,19 @@ namespace Pushy3D
             foreach (TextObject t in popups)
                 t.Update();
             popups.RemoveAll(t => !t.active);
-            foreach (particleSystemObject a in ambientSystems.Where(a => a.active))
-            {
-                particleSystems[a.pType].AddParticle(a.position, Vector3.Zero);
-                a.ParticleCount++;
-                if (!a.looping && a.ParticleCount >= a.MaxParticles)
-                    a.active = false;
-            }
+            // An ambient system gives MaxParticles every ten seconds of play; one that does not
+            // loop stops after the first MaxParticles.
+            foreach (particleSystemObject a in ambientSystems)
+                while (a.active && a.ParticleCount < stageTime * a.MaxParticles / 10)
+                {
+                    // Snow and sand storms fall over the whole board from the system's height.
+                    Vector3 at = a.pType == ParticleState.Snow || a.pType == ParticleState.SandStorm
+                        ? new Vector3((float)random.NextDouble() * boardW * Cell, a.position.Y, (float)random.NextDouble() * boardH * Cell) : a.position;
+                    particleSystems[a.pType].AddParticle(at, Vector3.Zero);
+                    a.ParticleCount++;
+                    if (!a.looping && a.ParticleCount >= a.MaxParticles)
+                        a.active = false;
+                }
             if (!inPlay[1] && gamePadState[(int)controllingPlayer[1]].IsConnected)
             {
                 inPlay[1] = true;
