@@ -119,6 +119,12 @@ namespace Pushy3D
             Content.RootDirectory = "Content";
             Components.Add(new TextManager(this));
             highscoreComponent = new HighscoreComponent(this);
+            // The global page shows new entries as they arrive.
+            highscoreComponent.HighscoresChanged += (sender, highest) =>
+            {
+                if (currentGameState == GameState.highscore && !showLocalScores)
+                    ShowHighscores(false);
+            };
             Components.Add(highscoreComponent);
             ParticleSystem[] systems = { new BombParticleSystem(this, Content), new EnemyDieParticleSystem(this, Content),
                 new FireParticleSystem(this, Content), new ProjectileTrailParticleSystem(this, Content),
