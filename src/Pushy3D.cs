@@ -134,8 +134,6 @@ namespace Pushy3D
             particleSystems.Clear();
             for (int i = 0; i < systems.Length; i++)
             {
-                // Particles show only in play, so the systems are visible only there.
-                systems[i].Visible = false;
                 particleSystems[(ParticleState)i] = systems[i];
                 Components.Add(systems[i]);
             }
