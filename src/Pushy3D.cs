@@ -119,6 +119,12 @@ namespace Pushy3D
             Content.RootDirectory = "Content";
             Components.Add(new TextManager(this));
             highscoreComponent = new HighscoreComponent(this);
+            // The global page shows new entries as they arrive.
+            highscoreComponent.HighscoresChanged += (sender, highest) =>
+            {
+                if (currentGameState == GameState.highscore && !showLocalScores)
+                    ShowHighscores(false);
+            };
             Components.Add(highscoreComponent);
             ParticleSystem[] systems = { new BombParticleSystem(this, Content), new EnemyDieParticleSystem(this, Content),
                 new FireParticleSystem(this, Content), new ProjectileTrailParticleSystem(this, Content),
@@ -128,8 +134,6 @@ namespace Pushy3D
             particleSystems.Clear();
             for (int i = 0; i < systems.Length; i++)
             {
-                // Particles show only in play, so the systems are visible only there.
-                systems[i].Visible = false;
                 particleSystems[(ParticleState)i] = systems[i];
                 Components.Add(systems[i]);
             }
