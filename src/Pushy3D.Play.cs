@@ -114,8 +114,6 @@ namespace Pushy3D
             inPlay[1] = gamePadState[(int)controllingPlayer[1]].IsConnected;
             for (int i = 0; i < players.Length; i++)
                 ResetPlayer(i);
-            foreach (ParticleSystem ps in particleSystems.Values)
-                ps.Visible = true;
             stageTime = 0;
             dropHeight = 1200;
             objectsSTATE = objectTransitionState.dropping;
@@ -774,8 +772,6 @@ namespace Pushy3D
             trails.Clear();
             ambientSystems.Clear();
             popups.Clear();
-            foreach (ParticleSystem ps in particleSystems.Values)
-                ps.Visible = false;
             stageCleared = screenshotPending = showingTutorial = false;
             objectsSTATE = objectTransitionState.finished;
             dropHeight = 0;
