@@ -238,6 +238,12 @@ namespace Pushy3D
             SignedInGamer gamer = Gamer.SignedInGamers[controllingPlayer[i]];
             p.Name = gamer != null ? gamer.Gamertag : "Player " + (i + 1);
             p.currentLevel = stageSlot;
+            if (p.Lives <= 0)
+            {
+                // Left while fainting with no lives left: a new run.
+                p.Lives = 3;
+                p.Score = 0;
+            }
             p.avatar.PlayRandomIdle();
         }
 
