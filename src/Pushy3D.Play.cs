@@ -621,8 +621,8 @@ namespace Pushy3D
                         }
                         break;
                     case Enemy.enemyType.jackInTheBox:
-                        // With a player next to it, it winds up for timeTillAttack, then attacks
-                        // (hurting him) and stays put for myTimeLength.
+                        // With a player next to it, it stops and winds up for timeTillAttack, then
+                        // attacks (hurting him) and stays put for myTimeLength.
                         if (e.attacking)
                         {
                             walk = false;
@@ -634,14 +634,17 @@ namespace Pushy3D
                                 e.offsetRotation.Y = 0;
                             }
                         }
-                        else if (victim >= 0 && (e.timeTillAttack -= dt) <= 0)
+                        else if (victim >= 0)
                         {
-                            e.attacking = true;
-                            e.timeTillAttack = e.myTimeLength;
-                            Hurt(players[victim]);
                             walk = false;
+                            if ((e.timeTillAttack -= dt) <= 0)
+                            {
+                                e.attacking = true;
+                                e.timeTillAttack = e.myTimeLength;
+                                Hurt(players[victim]);
+                            }
                         }
-                        else if (victim < 0)
+                        else
                             e.timeTillAttack = 1;
                         break;
                 }

@@ -148,6 +148,19 @@ namespace Pushy3D.Tests
         }
 
         [Fact]
+        public void JackInTheBoxNextToAPlayerWindsUpThenAttacks()
+        {
+            Pushy3D game = Play("#####", "#1###", "#j###");
+            Enemy jack = game.enemies.Single();
+            GameFixture.Idle(50);
+            Assert.Equal(3, P1.Lives);
+            GameFixture.Idle(20);
+            Assert.True(jack.attacking);
+            Assert.Equal(2, P1.Lives);
+            Assert.Equal(new Vector2(1, 2), jack.gridLoc);
+        }
+
+        [Fact]
         public void LightningMakesThePlayerCoverMoreGround()
         {
             Play("###########", "#1........#", "###########", Sealed);
