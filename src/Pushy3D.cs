@@ -59,7 +59,12 @@ namespace Pushy3D
         public static objectTransitionState objectsSTATE = objectTransitionState.finished;
         public static bool showingTutorial = false;
 
-        public static Vector3 cameraPosition = new Vector3(0, 105, 210);
+        /// <summary>
+        /// The menus draw from an eye at (0, 105, 210); planeReflection puts its mirror camera at
+        /// height 1050 - Y, so this Y puts it 105 under the floor, below that eye.
+        /// </summary>
+        static readonly Vector3 menuCameraPosition = new Vector3(0, 1155, 210);
+        public static Vector3 cameraPosition = menuCameraPosition;
         public static Vector3 cameraRotation = Vector3.Zero;
         public static Matrix cameraViewMatrix = Matrix.Identity;
         public static Matrix cameraProjectionMatrix = Matrix.Identity;
@@ -405,7 +410,7 @@ namespace Pushy3D
             mainMenu.currentChoice = 0;
             mainMenu.menuChoices[0].selected = true;
             mainMenu.bgTextureAlpha = 0f;
-            cameraPosition = new Vector3(0, 105, 210);
+            cameraPosition = menuCameraPosition;
             cameraRotation = Vector3.Zero;
             UpdateCameraView();
             currentGameState = GameState.MainMenu;
@@ -413,7 +418,7 @@ namespace Pushy3D
 
         internal void EnterLevelSelect()
         {
-            cameraPosition = new Vector3(0, 105, 210);
+            cameraPosition = menuCameraPosition;
             cameraRotation = Vector3.Zero;
             UpdateCameraView();
             levelSelect.texturesNeedUpdate = true;

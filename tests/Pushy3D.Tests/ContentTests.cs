@@ -72,7 +72,7 @@ namespace Pushy3D.Tests
             Pushy3D.cameraProjectionMatrix = Matrix.CreatePerspectiveFieldOfView(MathHelper.PiOver4, device.Viewport.AspectRatio, 10f, 20000f);
             device.Clear(Color.Black);
             device.DepthStencilState = DepthStencilState.Default;
-            enemy.Draw(Matrix.CreateLookAt(new Vector3(0, 0, 15000), Vector3.Zero, Vector3.Up), Matrix.Identity);
+            enemy.Draw(Matrix.CreateLookAt(new Vector3(0, 100, 1000), new Vector3(0, 100, 0), Vector3.Up), Matrix.Identity);
             Color[] pixels = new Color[1280 * 720];
             device.GetBackBufferData(pixels);
             Assert.Contains(pixels, p => p != Color.Black);
