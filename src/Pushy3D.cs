@@ -173,7 +173,7 @@ namespace Pushy3D
 
             Viewport viewport = GraphicsDevice.Viewport;
             mainMenu = new MenuScreen("Pushy 3D", "Textures\\menuOverlay", Choices(viewport, "Play", "Highscores", "Options", "Exit"), Content, menuFont, viewport);
-            optionsMenu = new MenuScreen("Options", "Textures\\menuOverlay", Choices(viewport, "", "", "Back"), Content, menuFont, viewport);
+            optionsMenu = new MenuScreen("Options", "Textures\\menuOverlay", Choices(viewport, "Sound effects: On", "Stereo 3D: Off", "Back"), Content, menuFont, viewport);
             pauseMenu = new MenuScreen("Paused", "Textures\\menuOverlay", Choices(viewport, "Resume", "Quit"), Content, menuFont, viewport);
             UpdateOptionTexts();
 
