@@ -515,7 +515,6 @@ namespace Pushy3D
         void UpdateHighscores(float elapsed)
         {
             highscoreBackgroundLayer.UpdateX(elapsed * 30f);
-            int pad = (int)controllingPlayer[0];
             if (Pressed(Keys.Left, Buttons.DPadLeft) || Pressed(Keys.Right, Buttons.DPadRight))
                 ShowHighscores(!showLocalScores);
             else if (Pressed(Keys.Down, Buttons.DPadDown))
