@@ -102,12 +102,10 @@ namespace Pushy3D
                     //This will render the normal-mapping version of the world.
                     Pushy3D.Effect_NormalMapping.CurrentTechnique = Pushy3D.Effect_NormalMapping.Techniques["NormalMapping"];
 
-
                     // Every mesh is drawn once per pass, so a technique with more passes would
                     // draw the level again for each one.
                     foreach (EffectPass pass in Pushy3D.Effect_NormalMapping.CurrentTechnique.Passes)
                     {
-
                         //For each mesh in the world model.
                         foreach (ModelMesh mesh in model.Meshes)
                         {
@@ -159,9 +157,7 @@ namespace Pushy3D
                                     part.VertexOffset, 0, part.NumVertices, part.StartIndex, part.PrimitiveCount);
                             }
                         }
-
                     }
-
                 }
             }
             // extras_1 is drawn after whichever path drew the model. Its world matrix leaves out
@@ -315,11 +311,9 @@ namespace Pushy3D
                     //This will render the normal-mapping version of the world.
                     Pushy3D.Effect_NormalMapping.CurrentTechnique = Pushy3D.Effect_NormalMapping.Techniques["NormalMapping"];
 
-
                     // Each pass redraws every mesh, as in the other overload.
                     foreach (EffectPass pass in Pushy3D.Effect_NormalMapping.CurrentTechnique.Passes)
                     {
-
                         //For each mesh in the world model.
                         foreach (ModelMesh mesh in model.Meshes)
                         {
@@ -371,9 +365,7 @@ namespace Pushy3D
                                     part.VertexOffset, 0, part.NumVertices, part.StartIndex, part.PrimitiveCount);
                             }
                         }
-
                     }
-
                 }
             }
             // Drawn after the model whatever path ran, as in the other overload.
