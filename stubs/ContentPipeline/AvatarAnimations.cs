@@ -62,8 +62,13 @@ namespace Pushy3D.ContentPipeline
             }
             if (animation.Length <= TimeSpan.Zero)
                 throw new InvalidContentException("Avatar animation " + filename + " needs a length above zero.");
-            animation.Keyframes.Sort((a, b) => a.Time.CompareTo(b.Time));
+            animation.Keyframes.Sort(ByTime);
             return animation;
+        }
+
+        static int ByTime(AvatarKeyframeContent a, AvatarKeyframeContent b)
+        {
+            return a.Time.CompareTo(b.Time);
         }
 
         static float Parse(string text)

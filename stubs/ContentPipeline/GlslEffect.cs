@@ -81,11 +81,15 @@ namespace Pushy3D.ContentPipeline
             w.Write(registers > 0 ? 2 : 0);
             if (registers > 0)
             {
+                int uniforms = 0;
+                foreach (Parameter p in parameters)
+                    if (p.Type != "texture")
+                        uniforms++;
                 foreach (string name in new[] { "vs_uniforms_vec4", "ps_uniforms_vec4" })
                 {
                     w.Write(name);
                     w.Write((short)(registers * 16));
-                    w.Write(parameters.FindAll(p => p.Type != "texture").Count);
+                    w.Write(uniforms);
                     for (int i = 0; i < parameters.Count; i++)
                     {
                         if (parameters[i].Type == "texture")

@@ -139,8 +139,8 @@ namespace Pushy3D.ContentPipeline
                 List<Tuple<int, AnimationKeyframe>> keyframes = new List<Tuple<int, AnimationKeyframe>>();
                 foreach (KeyValuePair<string, AnimationChannel> channel in clip.Channels)
                     foreach (AnimationKeyframe keyframe in channel.Value)
-                        keyframes.Add(Tuple.Create(value.Bones.FindIndex(b => b.Name == channel.Key), keyframe));
-                keyframes.Sort((a, b) => a.Item2.Time.CompareTo(b.Item2.Time));
+                        keyframes.Add(Tuple.Create(BoneIndex(value.Bones, channel.Key), keyframe));
+                keyframes.Sort(ByTime);
                 output.Write(clip.Name);
                 output.Write(clip.Duration.Ticks);
                 output.Write(keyframes.Count);
@@ -158,6 +158,22 @@ namespace Pushy3D.ContentPipeline
                 output.Write(Matrix.Invert(bone.AbsoluteTransform));
                 output.Write(value.Bones.IndexOf(bone.Parent as BoneContent));
             }
+        }
+
+        /// <summary>
+        /// The index of the first bone called name, or -1.
+        /// </summary>
+        static int BoneIndex(List<BoneContent> bones, string name)
+        {
+            for (int i = 0; i < bones.Count; i++)
+                if (bones[i].Name == name)
+                    return i;
+            return -1;
+        }
+
+        static int ByTime(Tuple<int, AnimationKeyframe> a, Tuple<int, AnimationKeyframe> b)
+        {
+            return a.Item2.Time.CompareTo(b.Item2.Time);
         }
 
         public override string GetRuntimeReader(TargetPlatform targetPlatform)

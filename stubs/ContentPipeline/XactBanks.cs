@@ -69,20 +69,20 @@ namespace Pushy3D.ContentPipeline
             string basePath = Path.ChangeExtension(context.OutputFilename, null);
             Directory.CreateDirectory(Path.GetDirectoryName(basePath));
 
-            WriteFile(basePath + ".xgs", WriteGlobalSettings);
-            WriteFile(basePath + ".xwb", w => WriteWaveBank(w, input, bankName));
-            WriteFile(basePath + ".xsb", w => WriteSoundBank(w, input, bankName));
+            using (BinaryWriter w = new BinaryWriter(File.Create(basePath + ".xgs")))
+                WriteGlobalSettings(w);
+            using (BinaryWriter w = new BinaryWriter(File.Create(basePath + ".xwb")))
+                WriteWaveBank(w, input, bankName);
+            using (BinaryWriter w = new BinaryWriter(File.Create(basePath + ".xsb")))
+                WriteSoundBank(w, input, bankName);
             context.AddOutputFile(basePath + ".xgs");
             context.AddOutputFile(basePath + ".xwb");
             context.AddOutputFile(basePath + ".xsb");
 
-            return input.ConvertAll(cue => cue.Name).ToArray();
-        }
-
-        static void WriteFile(string path, Action<BinaryWriter> write)
-        {
-            using (BinaryWriter w = new BinaryWriter(File.Create(path)))
-                write(w);
+            string[] names = new string[input.Count];
+            for (int i = 0; i < input.Count; i++)
+                names[i] = input[i].Name;
+            return names;
         }
 
         static void WriteFixedName(BinaryWriter w, string name)
