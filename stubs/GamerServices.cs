@@ -43,11 +43,6 @@ namespace Microsoft.Xna.Framework.GamerServices
                 throw new ArgumentException("A gamertag is needed to sign in.", "gamertag");
             SignedInGamers.gamers[(int)index] = new SignedInGamer(gamertag);
         }
-
-        public static void SignOut(PlayerIndex index)
-        {
-            SignedInGamers.gamers[(int)index] = null;
-        }
     }
 
     public class SignedInGamerCollection
@@ -67,18 +62,6 @@ namespace Microsoft.Xna.Framework.GamerServices
         public SignedInGamer this[PlayerIndex index]
         {
             get { return gamers[(int)index]; }
-        }
-
-        public int Count
-        {
-            get
-            {
-                int count = 0;
-                foreach (SignedInGamer gamer in gamers)
-                    if (gamer != null)
-                        count++;
-                return count;
-            }
         }
     }
 

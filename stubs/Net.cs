@@ -10,9 +10,6 @@ namespace Microsoft.Xna.Framework.Net
 {
     public enum SendDataOptions
     {
-        None,
-        Reliable,
-        InOrder,
         ReliableInOrder
     }
 
@@ -49,7 +46,6 @@ namespace Microsoft.Xna.Framework.Net
         public int Position
         {
             get { return (int)BaseStream.Position; }
-            set { BaseStream.Position = value; }
         }
 
         internal void SetData(byte[] data)

@@ -64,7 +64,6 @@ namespace CustomAvatarAnimation
     /// </summary>
     public class CustomAvatarAnimationPlayer
     {
-        string name;
         TimeSpan length;
         IList<Keyframe> keyframes;
         TimeSpan currentPosition;
@@ -73,16 +72,10 @@ namespace CustomAvatarAnimation
 
         public CustomAvatarAnimationPlayer(string name, TimeSpan length, IList<Keyframe> keyframes)
         {
-            this.name = name;
             this.length = length;
             this.keyframes = keyframes;
             readOnlyBoneTransforms = new ReadOnlyCollection<Matrix>(boneTransforms);
             CurrentPosition = TimeSpan.Zero;
-        }
-
-        public string Name
-        {
-            get { return name; }
         }
 
         public TimeSpan Length
