@@ -837,13 +837,7 @@ namespace Pushy3D
             if (stageCleared)
                 spriteBatch.DrawString(menuFont, "Stage clear!", new Vector2(560, 330), Color.Yellow);
             if (showingTutorial)
-            {
                 spriteBatch.Draw(tutorialTexture, new Rectangle(240, 180, 800, 360), Color.White);
-                string[] help = { "Push blocks into the enemies to crush them.", "Clear every enemy to finish the stage.",
-                    "Arrows / left stick: walk", "Space / A: push", "Enter / A: start" };
-                for (int n = 0; n < help.Length; n++)
-                    spriteBatch.DrawString(menuFont, help[n], new Vector2(280, 220 + n * 56), Color.Black);
-            }
             spriteBatch.End();
         }
     }
