@@ -124,12 +124,7 @@ namespace Pushy3D
             Content.RootDirectory = "Content";
             Components.Add(new TextManager(this));
             highscoreComponent = new HighscoreComponent(this);
-            // The global page shows new entries as they arrive.
-            highscoreComponent.HighscoresChanged += (sender, highest) =>
-            {
-                if (currentGameState == GameState.highscore && !showLocalScores)
-                    ShowHighscores(false);
-            };
+            highscoreComponent.HighscoresChanged += OnHighscoresChanged;
             Components.Add(highscoreComponent);
             ParticleSystem[] systems = { new BombParticleSystem(this, Content), new EnemyDieParticleSystem(this, Content),
                 new FireParticleSystem(this, Content), new ProjectileTrailParticleSystem(this, Content),
@@ -316,10 +311,18 @@ namespace Pushy3D
                     {
                         switch (pendingChoice)
                         {
-                            case 0: EnterLevelSelect(); break;
-                            case 1: ShowHighscores(true); break;
-                            case 2: currentGameState = GameState.Options; break;
-                            case 3: Exit(); break;
+                            case 0:
+                                EnterLevelSelect();
+                                break;
+                            case 1:
+                                ShowHighscores(true);
+                                break;
+                            case 2:
+                                currentGameState = GameState.Options;
+                                break;
+                            case 3:
+                                Exit();
+                                break;
                         }
                         pendingChoice = -1;
                     }
@@ -327,7 +330,7 @@ namespace Pushy3D
                 case GameState.Options:
                     optionsMenu.Update(elapsed, viewport, previousGamepadState, previousKeyboardState, true);
                     menuTiles.Update(gameTime);
-                    int clicked = optionsMenu.menuChoices.FindIndex(c => c.clicked);
+                    int clicked = ClickedChoice(optionsMenu);
                     if (clicked >= 0)
                         optionsMenu.menuChoices[clicked].clicked = false;
                     if (clicked == 0)
@@ -352,7 +355,7 @@ namespace Pushy3D
                     break;
                 case GameState.Paused:
                     pauseMenu.Update(elapsed, viewport, previousGamepadState, previousKeyboardState, true);
-                    int choice = pauseMenu.menuChoices.FindIndex(c => c.clicked);
+                    int choice = ClickedChoice(pauseMenu);
                     if (choice >= 0)
                         pauseMenu.menuChoices[choice].clicked = false;
                     if (choice == 0 || Back())
@@ -381,7 +384,7 @@ namespace Pushy3D
         {
             if (pendingChoice < 0)
             {
-                pendingChoice = menu.menuChoices.FindIndex(c => c.clicked);
+                pendingChoice = ClickedChoice(menu);
                 if (pendingChoice < 0)
                     return false;
                 for (int i = 0; i < menu.menuChoices.Count; i++)
@@ -389,8 +392,9 @@ namespace Pushy3D
                 menu.bgTextureAlphaGoal = 0f;
                 return false;
             }
-            if (menu.menuChoices.Exists(c => c.transitioning))
-                return false;
+            foreach (MenuChoice c in menu.menuChoices)
+                if (c.transitioning)
+                    return false;
             foreach (MenuChoice c in menu.menuChoices)
             {
                 c.clicked = false;
@@ -398,6 +402,17 @@ namespace Pushy3D
             }
             menu.bgTextureAlphaGoal = 1f;
             return true;
+        }
+
+        /// <summary>
+        /// The index of the first clicked choice, or -1.
+        /// </summary>
+        static int ClickedChoice(MenuScreen menu)
+        {
+            for (int i = 0; i < menu.menuChoices.Count; i++)
+                if (menu.menuChoices[i].clicked)
+                    return i;
+            return -1;
         }
 
         internal void EnterMainMenu()
@@ -461,13 +476,15 @@ namespace Pushy3D
                 {
                     currentSLOT++;
                     levelSelect.direction = -1;
-                    if (sfxON) Sounds.PlaySound("navigate");
+                    if (sfxON)
+                        Sounds.PlaySound("navigate");
                 }
                 else if (left && currentSLOT > 0)
                 {
                     currentSLOT--;
                     levelSelect.direction = 1;
-                    if (sfxON) Sounds.PlaySound("navigate");
+                    if (sfxON)
+                        Sounds.PlaySound("navigate");
                 }
             }
             levelSelect.Update(gameTime, Preview(currentSLOT - 1), Preview(currentSLOT), Preview(currentSLOT + 1));
@@ -475,7 +492,8 @@ namespace Pushy3D
                 EnterMainMenu();
             else if (Confirm() || Pressed(Keys.A, Buttons.A))
             {
-                if (sfxON) Sounds.PlaySound("click_3");
+                if (sfxON)
+                    Sounds.PlaySound("click_3");
                 LoadStage(currentSLOT);
             }
         }
@@ -505,6 +523,15 @@ namespace Pushy3D
                     TextManager.Global.NewText(string.Format("{0} {1} {2:dd/MM/yyyy}", h.Gamer, h.Score, h.When), Vector2.Zero);
             }
             currentGameState = GameState.highscore;
+        }
+
+        /// <summary>
+        /// The global page shows new entries as they arrive.
+        /// </summary>
+        void OnHighscoresChanged(HighscoreComponent sender, Highscore highestScore)
+        {
+            if (currentGameState == GameState.highscore && !showLocalScores)
+                ShowHighscores(false);
         }
 
         internal static string LocalEntry(HighscoreData d)
