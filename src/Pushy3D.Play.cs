@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
-using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
@@ -51,12 +50,16 @@ namespace Pushy3D
         internal bool stageCleared;
         bool screenshotPending;
         GameTime lastDrawTime = new GameTime();
+        Enemy walker;
         Random random = new Random();
 
         void LoadPlayContent()
         {
-            foreach (string name in EnemyModels.Concat(PowerupModels).Concat(new[] { "block", "wall", "breakable", "bomb", "coin",
-                "specialCoin", "spike", "ice", "snowball", "web", "player", "floor" }))
+            List<string> names = new List<string>(EnemyModels);
+            names.AddRange(PowerupModels);
+            names.AddRange(new[] { "block", "wall", "breakable", "bomb", "coin",
+                "specialCoin", "spike", "ice", "snowball", "web", "player", "floor" });
+            foreach (string name in names)
                 models[name] = Content.Load<Model>("Models\\" + name);
             stageColor = Content.Load<Texture2D>("Textures\\stageColor");
             stageNormal = Content.Load<Texture2D>("Textures\\stageNormal");
@@ -84,16 +87,24 @@ namespace Pushy3D
         {
             EndStage();
             stageSlot = slot;
-            List<string> rows = lines.Where(l => l.Trim().Length > 0 && !l.StartsWith("particle ")).ToList();
+            List<string> rows = new List<string>();
+            foreach (string line in lines)
+                if (line.Trim().Length > 0 && !line.StartsWith("particle "))
+                    rows.Add(line);
             boardH = rows.Count;
-            boardW = rows.Max(r => r.Length);
+            boardW = 0;
+            foreach (string row in rows)
+                if (row.Length > boardW)
+                    boardW = row.Length;
             ice = new bool[boardW, boardH];
             starts[0] = starts[1] = Vector2.Zero;
             for (int z = 0; z < boardH; z++)
                 for (int x = 0; x < rows[z].Length; x++)
                     AddObject(rows[z][x], new Vector2(x, z));
-            foreach (string line in lines.Where(l => l.StartsWith("particle ")))
+            foreach (string line in lines)
             {
+                if (!line.StartsWith("particle "))
+                    continue;
                 string[] p = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                 particleSystemObject ps = new particleSystemObject();
                 ps.pType = (ParticleState)Enum.Parse(typeof(ParticleState), p[1]);
@@ -131,15 +142,40 @@ namespace Pushy3D
             Block b = null;
             switch (ch)
             {
-                case '#': b = NewBlock(cell, "wall"); break;
-                case 'B': b = NewBlock(cell, "block"); b.moveable = b.bombable = true; break;
-                case 'K': b = NewBlock(cell, "breakable"); b.moveable = b.breakable = b.bombable = true; break;
-                case 'O': b = NewBlock(cell, "bomb"); b.moveable = b.isBomb = true; break;
-                case 'c': b = NewBlock(cell, "coin"); b.isCoin = true; break;
-                case 'C': b = NewBlock(cell, "specialCoin"); b.isSpecialCoin = b.isSpecial = true; break;
-                case '^': b = NewBlock(cell, "spike"); b.isSpikeBlock = true; break;
-                case 'i': ice[(int)cell.X, (int)cell.Y] = true; break;
-                case '1': case '2': starts[ch - '1'] = cell; break;
+                case '#':
+                    b = NewBlock(cell, "wall");
+                    break;
+                case 'B':
+                    b = NewBlock(cell, "block");
+                    b.moveable = b.bombable = true;
+                    break;
+                case 'K':
+                    b = NewBlock(cell, "breakable");
+                    b.moveable = b.breakable = b.bombable = true;
+                    break;
+                case 'O':
+                    b = NewBlock(cell, "bomb");
+                    b.moveable = b.isBomb = true;
+                    break;
+                case 'c':
+                    b = NewBlock(cell, "coin");
+                    b.isCoin = true;
+                    break;
+                case 'C':
+                    b = NewBlock(cell, "specialCoin");
+                    b.isSpecialCoin = b.isSpecial = true;
+                    break;
+                case '^':
+                    b = NewBlock(cell, "spike");
+                    b.isSpikeBlock = true;
+                    break;
+                case 'i':
+                    ice[(int)cell.X, (int)cell.Y] = true;
+                    break;
+                case '1':
+                case '2':
+                    starts[ch - '1'] = cell;
+                    break;
             }
             if (EnemyChars.IndexOf(ch) >= 0)
             {
@@ -150,7 +186,11 @@ namespace Pushy3D
                 {
                     SkinningData sd = (SkinningData)e.model.Tag;
                     e.animationPlayer = new AnimationPlayer(sd);
-                    e.animationPlayer.StartClip(sd.AnimationClips.Values.First());
+                    foreach (AnimationClip clip in sd.AnimationClips.Values)
+                    {
+                        e.animationPlayer.StartClip(clip);
+                        break;
+                    }
                 }
                 Place(e, cell);
                 enemies.Add(e);
@@ -222,8 +262,23 @@ namespace Pushy3D
         /// </summary>
         bool Taken(Vector2 cell)
         {
-            return !InBoard(cell) || blocks.Any(b => b.gridLoc == cell)
-                || Enumerable.Range(0, 2).Any(i => Active(i) && CellOf(players[i].position) == cell);
+            if (!InBoard(cell) || AnyAt(blocks, cell, null))
+                return true;
+            for (int i = 0; i < players.Length; i++)
+                if (Active(i) && CellOf(players[i].position) == cell)
+                    return true;
+            return false;
+        }
+
+        /// <summary>
+        /// Whether one of the objects, other than except, has claimed the cell.
+        /// </summary>
+        static bool AnyAt(IEnumerable<GameObject> objects, Vector2 cell, GameObject except)
+        {
+            foreach (GameObject o in objects)
+                if (o != except && o.gridLoc == cell)
+                    return true;
+            return false;
         }
 
         void ResetPlayer(int i)
@@ -252,7 +307,9 @@ namespace Pushy3D
             float dt = (float)gameTime.ElapsedGameTime.TotalSeconds, step = dt * 60;
             foreach (TextObject t in popups)
                 t.Update();
-            popups.RemoveAll(t => !t.active);
+            for (int n = popups.Count - 1; n >= 0; n--)
+                if (!popups[n].active)
+                    popups.RemoveAt(n);
             // An ambient system gives MaxParticles every ten seconds of play; one that does not
             // loop stops after the first MaxParticles.
             foreach (particleSystemObject a in ambientSystems)
@@ -298,13 +355,17 @@ namespace Pushy3D
             stageTime += dt;
             foreach (SpiderWeb w in webs)
                 w.remainingTime -= dt;
-            webs.RemoveAll(w => w.remainingTime <= 0);
+            for (int n = webs.Count - 1; n >= 0; n--)
+                if (webs[n].remainingTime <= 0)
+                    webs.RemoveAt(n);
             foreach (Powerup p in powerups)
             {
                 p.lifeTime -= dt;
                 p.rotation.Y += dt * 2;
             }
-            powerups.RemoveAll(p => p.lifeTime <= 0);
+            for (int n = powerups.Count - 1; n >= 0; n--)
+                if (powerups[n].lifeTime <= 0)
+                    powerups.RemoveAt(n);
             for (int i = 0; i < players.Length; i++)
                 if (Active(i))
                     UpdatePlayer(i, gameTime, dt, step);
@@ -323,11 +384,15 @@ namespace Pushy3D
             Player p = players[i];
             int pad = (int)controllingPlayer[i];
             p.SpeedupTimer = Math.Max(0, p.SpeedupTimer - dt);
-            if (p.stuckInWebTimer > 0 && (p.stuckInWebTimer -= dt) <= 0)
+            if (p.stuckInWebTimer > 0)
             {
-                // Let go: the web's animation ends with it.
-                p.stuckInWebTimer = 0;
-                p.avatar.PlayRandomIdle();
+                p.stuckInWebTimer -= dt;
+                if (p.stuckInWebTimer <= 0)
+                {
+                    // Let go: the web's animation ends with it.
+                    p.stuckInWebTimer = 0;
+                    p.avatar.PlayRandomIdle();
+                }
             }
             if (p.RespawnTimer > 0)
             {
@@ -368,8 +433,9 @@ namespace Pushy3D
             if (p.iceSpeed > 0)
             {
                 Vector3 move = p.velocity * p.iceSpeed * step;
-                bool blocked = (move.X != 0 && !TryMove(p, new Vector3(move.X, 0, 0)))
-                             | (move.Z != 0 && !TryMove(p, new Vector3(0, 0, move.Z)));
+                bool blocked = move.X != 0 && !TryMove(p, new Vector3(move.X, 0, 0));
+                if (move.Z != 0 && !TryMove(p, new Vector3(0, 0, move.Z)))
+                    blocked = true;
                 if (blocked)
                     p.iceSpeed = 0;
                 // Walking along one axis eases the other onto the cell's centre line, so the
@@ -396,8 +462,14 @@ namespace Pushy3D
             Vector3 facing = new Vector3(-(float)Math.Sin(p.rotation.Y), 0, -(float)Math.Cos(p.rotation.Y));
             Vector2 dir = Math.Abs(facing.X) > Math.Abs(facing.Z) ? new Vector2(Math.Sign(facing.X), 0) : new Vector2(0, Math.Sign(facing.Z));
             Vector2 front = CellOf(p.position) + dir;
-            Block target = blocks.FirstOrDefault(b => b.gridLoc == front && b.moveable && b.xVel == 0 && b.zVel == 0
-                && Vector3.Distance(b.position, p.position) < Block.size + PlayerHalf + 8);
+            Block target = null;
+            foreach (Block b in blocks)
+                if (b.gridLoc == front && b.moveable && b.xVel == 0 && b.zVel == 0
+                    && Vector3.Distance(b.position, p.position) < Block.size + PlayerHalf + 8)
+                {
+                    target = b;
+                    break;
+                }
             p.canPush = target != null && !held;
             if (p.canPush && gamePadState[pad].IsButtonDown(Buttons.A) && previousGamepadState[pad].IsButtonUp(Buttons.A))
                 p.pushing = true;
@@ -435,23 +507,29 @@ namespace Pushy3D
         void Collect(int i)
         {
             Player p = players[i];
-            foreach (Block b in blocks.Where(b => (b.isCoin || b.isSpecialCoin) && Touches(p.position, PlayerHalf, b.position, Block.size / 2)).ToList())
+            foreach (Block b in new List<Block>(blocks))
             {
+                if (!(b.isCoin || b.isSpecialCoin) || !Touches(p.position, PlayerHalf, b.position, Block.size / 2))
+                    continue;
                 blocks.Remove(b);
                 if (b.isSpecialCoin)
                     starCoins[stageSlot] = true;
                 Score(i, b.isSpecialCoin ? 500 : 50, b.position);
                 Burst(b.isSpecialCoin ? ParticleState.Special : ParticleState.Star, b.position, 20);
-                if (sfxON) Sounds.PlaySound("coin");
+                if (sfxON)
+                    Sounds.PlaySound("coin");
             }
-            foreach (Powerup u in powerups.Where(u => Touches(p.position, PlayerHalf, u.position, Block.size / 2)).ToList())
+            foreach (Powerup u in new List<Powerup>(powerups))
             {
+                if (!Touches(p.position, PlayerHalf, u.position, Block.size / 2))
+                    continue;
                 powerups.Remove(u);
                 if (u.pType == Powerup.powerup_type.Lightning)
                     p.SpeedupTimer = 10;
                 else
                     Score(i, FruitPoints[(int)u.pType - 2], u.position);
-                if (sfxON) Sounds.PlaySound("coin");
+                if (sfxON)
+                    Sounds.PlaySound("coin");
             }
         }
 
@@ -476,12 +554,14 @@ namespace Pushy3D
             p.pushing = p.readyToPush = false;
             p.iceSpeed = p.stuckInWebTimer = 0;
             p.avatar.PlayOtherAnimation(4);
-            if (sfxON) Sounds.PlaySound("hurt");
+            if (sfxON)
+                Sounds.PlaySound("hurt");
         }
 
         void Push(Block b, Vector2 dir, int who)
         {
-            if (sfxON) Sounds.PlaySound("push");
+            if (sfxON)
+                Sounds.PlaySound("push");
             if (b.isBomb && b.timeTillExplode <= -1)
                 b.timeTillExplode = 3;
             if (Taken(b.gridLoc + dir))
@@ -525,7 +605,7 @@ namespace Pushy3D
 
         void UpdateBlocks(float dt, float step)
         {
-            foreach (Block b in blocks.ToList())
+            foreach (Block b in new List<Block>(blocks))
             {
                 if (b.timeTillExplode > -1)
                 {
@@ -544,8 +624,10 @@ namespace Pushy3D
                     b.justPushed = false;
                 }
                 // A sliding block crushes the enemies it meets, each one worth more in one slide.
-                foreach (Enemy e in enemies.Where(e => Touches(b.position, Block.size, e.position, EnemyHalf)).ToList())
+                foreach (Enemy e in new List<Enemy>(enemies))
                 {
+                    if (!Touches(b.position, Block.size, e.position, EnemyHalf))
+                        continue;
                     Kill(e, b.whoPushedMe, b.multiplier);
                     b.multiplier++;
                 }
@@ -557,7 +639,8 @@ namespace Pushy3D
             enemies.Remove(e);
             Score(Math.Max(who, 0), e.value * multiplier, e.position);
             Burst(ParticleState.EnemyDie, e.position, 20);
-            if (sfxON) Sounds.PlaySound("explode");
+            if (sfxON)
+                Sounds.PlaySound("explode");
         }
 
         /// <summary>
@@ -568,10 +651,14 @@ namespace Pushy3D
         {
             blocks.Remove(bomb);
             Burst(ParticleState.Bomb, bomb.position, 30);
-            if (sfxON) Sounds.PlaySound("explode");
-            blocks.RemoveAll(b => b.bombable && Near(b.gridLoc, bomb.gridLoc));
-            foreach (Enemy e in enemies.Where(e => Near(CellOf(e.position), bomb.gridLoc)).ToList())
-                Kill(e, bomb.whoPushedMe, 1);
+            if (sfxON)
+                Sounds.PlaySound("explode");
+            for (int n = blocks.Count - 1; n >= 0; n--)
+                if (blocks[n].bombable && Near(blocks[n].gridLoc, bomb.gridLoc))
+                    blocks.RemoveAt(n);
+            foreach (Enemy e in new List<Enemy>(enemies))
+                if (Near(CellOf(e.position), bomb.gridLoc))
+                    Kill(e, bomb.whoPushedMe, 1);
             for (int i = 0; i < players.Length; i++)
                 if (Active(i) && Near(CellOf(players[i].position), bomb.gridLoc))
                     Hurt(players[i]);
@@ -579,14 +666,17 @@ namespace Pushy3D
 
         void UpdateEnemies(GameTime gameTime, float dt, float step)
         {
-            foreach (Enemy e in enemies.ToList())
+            foreach (Enemy e in new List<Enemy>(enemies))
             {
                 if (e.animationPlayer != null)
                     e.animationPlayer.Update(gameTime.ElapsedGameTime, true, Matrix.Identity);
                 bool atCentre = Vector3.Distance(e.position, CellCentre(e.gridLoc)) < 0.01f;
                 Vector2 cell = CellOf(e.position);
-                int victim = Enumerable.Range(0, 2).FirstOrDefault(i => Active(i) && players[i].RespawnTimer <= 0
-                    && Math.Abs(CellOf(players[i].position).X - cell.X) + Math.Abs(CellOf(players[i].position).Y - cell.Y) == 1, -1);
+                int victim = -1;
+                for (int i = 0; i < players.Length && victim < 0; i++)
+                    if (Active(i) && players[i].RespawnTimer <= 0
+                        && Math.Abs(CellOf(players[i].position).X - cell.X) + Math.Abs(CellOf(players[i].position).Y - cell.Y) == 1)
+                        victim = i;
                 bool walk = true;
                 switch (e.myType)
                 {
@@ -604,7 +694,7 @@ namespace Pushy3D
                         {
                             walk = false;
                             e.layingWebTimer -= dt;
-                            if (e.layingWebTimer <= 0 && !webs.Any(w => w.gridLoc == e.gridLoc))
+                            if (e.layingWebTimer <= 0 && !AnyAt(webs, e.gridLoc, null))
                             {
                                 SpiderWeb w = new SpiderWeb();
                                 w.model = models["web"];
@@ -613,11 +703,15 @@ namespace Pushy3D
                                 webs.Add(w);
                             }
                         }
-                        else if ((e.timeTillLayWeb -= dt) <= 0 && atCentre)
+                        else
                         {
-                            e.timeTillLayWeb = 4;
-                            e.layingWebTimer = 1;
-                            walk = false;
+                            e.timeTillLayWeb -= dt;
+                            if (e.timeTillLayWeb <= 0 && atCentre)
+                            {
+                                e.timeTillLayWeb = 4;
+                                e.layingWebTimer = 1;
+                                walk = false;
+                            }
                         }
                         break;
                     case Enemy.enemyType.jackInTheBox:
@@ -627,7 +721,8 @@ namespace Pushy3D
                         {
                             walk = false;
                             e.offsetRotation.Y += dt * 20;
-                            if ((e.timeTillAttack -= dt) <= 0)
+                            e.timeTillAttack -= dt;
+                            if (e.timeTillAttack <= 0)
                             {
                                 e.attacking = false;
                                 e.timeTillAttack = 1;
@@ -637,7 +732,8 @@ namespace Pushy3D
                         else if (victim >= 0)
                         {
                             walk = false;
-                            if ((e.timeTillAttack -= dt) <= 0)
+                            e.timeTillAttack -= dt;
+                            if (e.timeTillAttack <= 0)
                             {
                                 e.attacking = true;
                                 e.timeTillAttack = e.myTimeLength;
@@ -661,15 +757,26 @@ namespace Pushy3D
         /// </summary>
         void Walk(Enemy e, float step)
         {
-            Func<Vector2, bool> blocked = c => !InBoard(c) || blocks.Any(b => b.gridLoc == c) || enemies.Any(o => o != e && o.gridLoc == c);
-            if (Advance(e, new Vector2(e.xDir, e.zDir), e.Speed * step, blocked))
+            walker = e;
+            if (Advance(e, new Vector2(e.xDir, e.zDir), e.Speed * step, WalkerBlocked))
                 return;
-            Vector2[] free = new[] { Vector2.UnitX, -Vector2.UnitX, Vector2.UnitY, -Vector2.UnitY }.Where(d => !blocked(e.gridLoc + d)).ToArray();
-            Vector2 dir = free.Length > 0 ? free[random.Next(free.Length)] : Vector2.Zero;
+            List<Vector2> free = new List<Vector2>();
+            foreach (Vector2 d in new[] { Vector2.UnitX, -Vector2.UnitX, Vector2.UnitY, -Vector2.UnitY })
+                if (!WalkerBlocked(e.gridLoc + d))
+                    free.Add(d);
+            Vector2 dir = free.Count > 0 ? free[random.Next(free.Count)] : Vector2.Zero;
             e.xDir = (int)dir.X;
             e.zDir = (int)dir.Y;
             if (dir != Vector2.Zero)
                 e.rotation.Y = (float)Math.Atan2(-dir.X, -dir.Y);
+        }
+
+        /// <summary>
+        /// Blocked for the walking enemy (walker): off the board, a block's cell or another enemy's cell.
+        /// </summary>
+        bool WalkerBlocked(Vector2 cell)
+        {
+            return !InBoard(cell) || AnyAt(blocks, cell, null) || AnyAt(enemies, cell, walker);
         }
 
         void Throw(Enemy e)
@@ -691,12 +798,14 @@ namespace Pushy3D
         /// </summary>
         void UpdateSnowballs(GameTime gameTime, float step)
         {
-            foreach (Snowball s in snowballs.ToList())
+            foreach (Snowball s in new List<Snowball>(snowballs))
             {
                 s.position += new Vector3(s.xVel, 0, s.zVel) * step;
                 trails[s].Update(gameTime, s.position + new Vector3(0, Snowball.size, 0));
-                bool done = !InBoard(CellOf(s.position))
-                    || blocks.Any(b => !b.isCoin && !b.isSpecialCoin && Touches(b.position, Block.size, s.position, Snowball.size / 2));
+                bool done = !InBoard(CellOf(s.position));
+                foreach (Block b in blocks)
+                    if (!b.isCoin && !b.isSpecialCoin && Touches(b.position, Block.size, s.position, Snowball.size / 2))
+                        done = true;
                 for (int i = 0; i < players.Length && !done; i++)
                     if (Active(i) && players[i].RespawnTimer <= 0 && Touches(players[i].position, PlayerHalf, s.position, Snowball.size / 2))
                     {
@@ -722,7 +831,8 @@ namespace Pushy3D
             screenshotPending = true;
             for (int i = 0; i < players.Length; i++)
                 players[i].avatar.currentType = AvatarHelper.AnimationType.Celebrate;
-            if (sfxON) Sounds.PlaySound("clear");
+            if (sfxON)
+                Sounds.PlaySound("clear");
             TimeSpan time = TimeSpan.FromSeconds(stageTime);
             using (StorageContainer container = storageDevice.OpenContainer("Pushy3D"))
             {
@@ -750,8 +860,13 @@ namespace Pushy3D
                 HighscoreData d = new HighscoreData();
                 d.score = p.Score;
                 d.scoreOwner = p.Name;
-                d.year = now.Year; d.month = now.Month; d.day = now.Day;
-                d.hour = now.Hour; d.minutes = now.Minute; d.seconds = now.Second; d.milliseconds = now.Millisecond;
+                d.year = now.Year;
+                d.month = now.Month;
+                d.day = now.Day;
+                d.hour = now.Hour;
+                d.minutes = now.Minute;
+                d.seconds = now.Second;
+                d.milliseconds = now.Millisecond;
                 using (StorageContainer container = storageDevice.OpenContainer("Pushy3D"))
                 {
                     new HighscoreSaver().SaveStats("highscores", d, container);
