@@ -30,6 +30,17 @@ namespace Pushy3D.Tests
             }
         }
 
+        /// <summary>
+        /// Closes the game and starts a new one on the same storage folder, as a player does.
+        /// </summary>
+        public static Pushy3D Restart()
+        {
+            Game.Dispose();
+            game = new Pushy3D();
+            game.RunOneFrame();
+            return game;
+        }
+
         public static GameTime Frame = new GameTime(TimeSpan.FromSeconds(10), TimeSpan.FromMilliseconds(16));
 
         /// <summary>
@@ -43,6 +54,31 @@ namespace Pushy3D.Tests
                 Pushy3D.previousGamepadState[i] = Pushy3D.gamePadState[i];
             Pushy3D.gamePadState[0] = Pushy3D.PadFromKeyboard(Pushy3D.keyboardState);
             Game.UpdateGame(Frame);
+        }
+
+        /// <summary>
+        /// The back buffer's pixel at a point of the screen.
+        /// </summary>
+        public static Color Pixel(float x, float y)
+        {
+            Color[] pixel = new Color[1];
+            Game.GraphicsDevice.GetBackBufferData(new Rectangle((int)x, (int)y, 1, 1), pixel, 0, 1);
+            return pixel[0];
+        }
+
+        /// <summary>
+        /// Where a point of the play scene lands on the screen.
+        /// </summary>
+        public static Vector3 OnScreen(Vector3 position)
+        {
+            return Game.GraphicsDevice.Viewport.Project(position, Pushy3D.cameraProjectionMatrix, Pushy3D.cameraViewMatrix, Matrix.Identity);
+        }
+
+        public static void AssertNear(Color expected, Color actual)
+        {
+            Assert.InRange(actual.R, expected.R - 8, expected.R + 8);
+            Assert.InRange(actual.G, expected.G - 8, expected.G + 8);
+            Assert.InRange(actual.B, expected.B - 8, expected.B + 8);
         }
 
         /// <summary>

@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
-using Microsoft.Xna.Framework.Net;
+using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Storage;
 using Xunit;
 
@@ -34,30 +36,50 @@ namespace Pushy3D.Tests
             Assert.Equal(new[] { highLater, high, low }, list);
         }
 
+        static int Count(HighscoreComponent component, Highscore entry)
+        {
+            int count = 0;
+            foreach (Highscore h in component.Highscores)
+                if (h.CompareTo(entry) == 0)
+                    count++;
+            return count;
+        }
+
+        /// <summary>
+        /// Posting sends each entry through the session; what arrives is merged unless the
+        /// table already holds it.
+        /// </summary>
         [Fact]
-        public void EntriesTravelThroughTheSessionAndMergeOnce()
+        public void EntryReceivedThroughTheSessionIsMergedOnce()
         {
             HighscoreComponent component = new HighscoreComponent(GameFixture.Game);
-            int before = component.Highscores.Count;
-            Highscore a = component.PostHighscore("Ann", 500, "hi");
-            Highscore b = component.PostHighscore("Bob", 700, "yo");
+            Highscore missing = component.PostHighscore("Ann", 500, "hi");
+            Highscore kept = component.PostHighscore("Bob", 700, "yo");
+            component.Highscores.Remove(missing);
             component.Update(GameFixture.Frame);
-            component.Update(GameFixture.Frame);
-            Assert.Equal(before + 2, component.Highscores.Count);
-            Assert.True(component.Highscores.IndexOf(b) < component.Highscores.IndexOf(a));
+            Assert.Equal(1, Count(component, missing));
+            Assert.Equal(1, Count(component, kept));
+        }
 
-            NetworkSession session = NetworkSession.Create();
-            PacketWriter writer = new PacketWriter();
-            Assert.True(a.Write(writer));
-            session.LocalGamers[0].SendData(writer, SendDataOptions.ReliableInOrder);
-            session.Update();
-            PacketReader reader = new PacketReader();
-            NetworkGamer sender;
-            session.LocalGamers[0].ReceiveData(reader, out sender);
-            Highscore got = new Highscore();
-            Assert.True(got.Read(reader));
-            Assert.Equal(0, a.CompareTo(got));
-            Assert.Equal("hi", got.Message);
+        [Fact]
+        public void GlobalPageShowsTheNoticeUntilAGamerSignsInThenListsThePostedEntries()
+        {
+            Pushy3D game = GameFixture.Game;
+            game.ShowHighscores(true);
+            GameFixture.Press(Keys.Right);
+            Color[] notice = new Color[1];
+            Pushy3D.cantViewHighscores.GetData(0, new Rectangle(210, 125, 1, 1), notice, 0, 1);
+            game.RunOneFrame();
+            Assert.Equal(notice[0], GameFixture.Pixel(640, 424));
+            SignedInGamer.SignIn(PlayerIndex.One, "Ann");
+            Highscore posted = Pushy3D.highscoreComponent.PostHighscore("Ann", 987654321, "top");
+            game.RunOneFrame();
+            Assert.NotEqual(notice[0], GameFixture.Pixel(640, 424));
+            FieldInfo textsField = typeof(TextManager).GetField("texts_", BindingFlags.NonPublic | BindingFlags.Instance);
+            List<Text> texts = (List<Text>)textsField.GetValue(TextManager.Global);
+            Assert.Equal("Global highscores", texts[0].Data);
+            Assert.StartsWith("Ann 987654321 ", texts[1 + Pushy3D.highscoreComponent.Highscores.IndexOf(posted)].Data);
+            game.EnterMainMenu();
         }
 
         [Fact]
@@ -71,7 +93,9 @@ namespace Pushy3D.Tests
                     saver.SaveStats("order", new HighscoreData { score = score, scoreOwner = "P" + score }, container);
                 saver.SaveStats("order", new HighscoreData { score = 300, scoreOwner = "tie" }, container);
                 List<HighscoreData> list = saver.LoadStats("order", container);
-                Assert.Equal(new[] { 500, 300, 300, 300 }, list.ConvertAll(d => d.score));
+                Assert.Equal(500, list[0].score);
+                Assert.Equal(300, list[1].score);
+                Assert.Equal(300, list[2].score);
                 Assert.Equal("tie", list[3].scoreOwner);
             }
         }

@@ -1,10 +1,7 @@
 using System.Collections.Generic;
-using System.IO;
 using System.Reflection;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Storage;
 using Xunit;
 
 namespace Pushy3D.Tests
@@ -20,10 +17,14 @@ namespace Pushy3D.Tests
         [Fact]
         public void GameStartsToTheMainMenu()
         {
-            Pushy3D game = GameFixture.Game;
+            Pushy3D.contentLoaded = false;
+            Pushy3D game = GameFixture.Restart();
             Assert.True(Pushy3D.contentLoaded);
             Assert.Equal(Pushy3D.GameState.MainMenu, Pushy3D.currentGameState);
-            Assert.Equal(new[] { "Play", "Highscores", "Options", "Exit" }, game.mainMenu.menuChoices.ConvertAll(c => c.text));
+            string[] names = { "Play", "Highscores", "Options", "Exit" };
+            Assert.Equal(names.Length, game.mainMenu.menuChoices.Count);
+            for (int i = 0; i < names.Length; i++)
+                Assert.Equal(names[i], game.mainMenu.menuChoices[i].text);
         }
 
         [Fact]
@@ -90,29 +91,6 @@ namespace Pushy3D.Tests
             }
             GameFixture.Press(Keys.Escape);
             Assert.Equal(Pushy3D.GameState.MainMenu, Pushy3D.currentGameState);
-        }
-
-        [Fact]
-        public void PreviewIsTheSavedScreenshotOrAPlainTexture()
-        {
-            Pushy3D game = GameFixture.Game;
-            Color[] pixels = new Color[320 * 200];
-            for (int i = 0; i < pixels.Length; i++)
-                pixels[i] = new Color(10, 200, 30);
-            using (StorageContainer container = Pushy3D.storageDevice.OpenContainer("Pushy3D"))
-            using (BinaryWriter writer = new BinaryWriter(File.Create(Path.Combine(container.Path, "game_1.image"))))
-            {
-                writer.Write(pixels.Length);
-                foreach (Color c in pixels)
-                    writer.Write(c.PackedValue);
-            }
-            game.ForgetPreview(0);
-            game.ForgetPreview(1);
-            Color[] read = new Color[320 * 200];
-            game.Preview(1).GetData(read);
-            Assert.Equal(pixels[100], read[100]);
-            Assert.Same(Pushy3D.noPreviewTexture, game.Preview(0));
-            Assert.Same(Pushy3D.stageNotExistTexture, game.Preview(-1));
         }
     }
 }

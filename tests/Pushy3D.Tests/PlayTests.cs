@@ -1,5 +1,5 @@
 using System;
-using System.Linq;
+using System.IO;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Storage;
@@ -18,11 +18,22 @@ namespace Pushy3D.Tests
 
         static Pushy3D Play(params string[] rows)
         {
+            return PlayStage(1, rows);
+        }
+
+        /// <summary>
+        /// Stages cleared by a test other than the one that checks the kept time are played as slot 2.
+        /// </summary>
+        static Pushy3D PlayStage(int slot, params string[] rows)
+        {
             Pushy3D.sfxON = false;
             Pushy3D game = GameFixture.Game;
             Pushy3D.players[0].Lives = 3;
             Pushy3D.players[0].Score = 0;
-            game.LoadStage(rows.Concat(new[] { "#######" }).ToArray(), 1);
+            string[] lines = new string[rows.Length + 1];
+            rows.CopyTo(lines, 0);
+            lines[rows.Length] = "#######";
+            game.LoadStage(lines, slot);
             GameFixture.Idle(40);
             Assert.Equal(Pushy3D.objectTransitionState.finished, Pushy3D.objectsSTATE);
             return game;
@@ -45,13 +56,30 @@ namespace Pushy3D.Tests
             GameFixture.Idle(45);
         }
 
+        static Block BlockAt(Pushy3D game, int x, int z)
+        {
+            foreach (Block b in game.blocks)
+                if (b.gridLoc == new Vector2(x, z))
+                    return b;
+            return null;
+        }
+
+        static SpiderWeb WebAt(Pushy3D game, int x, int z)
+        {
+            SpiderWeb web = new SpiderWeb();
+            web.gridLoc = new Vector2(x, z);
+            web.position = new Vector3(x * Cell, 0, z * Cell);
+            game.webs.Add(web);
+            return web;
+        }
+
         static Player P1 { get { return Pushy3D.players[0]; } }
 
         [Fact]
         public void PushedBlockSlidesAndStopsAtTheNextBlock()
         {
             Pushy3D game = Play("#########", "#1B...B.#", "#########", Sealed);
-            Block pushed = game.blocks.Single(b => b.gridLoc == new Vector2(2, 1));
+            Block pushed = BlockAt(game, 2, 1);
             Push(Keys.Right);
             Assert.Equal(new Vector2(5, 1), pushed.gridLoc);
             Assert.Equal(new Vector3(5 * Cell, 0, Cell), pushed.position);
@@ -59,20 +87,13 @@ namespace Pushy3D.Tests
         }
 
         [Fact]
-        public void SlidingBlockCrushesAnEnemyForItsValue()
+        public void BlockCrushingTheLastEnemiesScoresMoreForEachAndClearsTheStageKeepingItsTime()
         {
-            Pushy3D game = Play("#######", "#1B.s##", "#######", Sealed);
-            Enemy snake = game.enemies.Single(e => e.gridLoc.Y == 1);
+            Pushy3D game = Play("#######", "#1B.ss#");
+            int value = game.enemies[0].value;
             Push(Keys.Right);
-            Assert.DoesNotContain(snake, game.enemies);
-            Assert.Equal(snake.value, P1.Score);
-        }
-
-        [Fact]
-        public void LastEnemyGoneClearsTheStageAndSavesStatsAndProgress()
-        {
-            Pushy3D game = Play("#######", "#1B.s##");
-            Push(Keys.Right);
+            Assert.Empty(game.enemies);
+            Assert.Equal(value * 1 + value * 2, P1.Score);
             Assert.True(game.stageCleared);
             using (StorageContainer container = Pushy3D.storageDevice.OpenContainer("Pushy3D"))
             {
@@ -80,13 +101,63 @@ namespace Pushy3D.Tests
                 TimeSpan time = TimeSpan.FromSeconds(game.stageTime);
                 Assert.Equal(P1.Name, stats.fastestTimeOwner);
                 Assert.Equal(time.Seconds * 1000 + time.Milliseconds, stats.fastestTimeSeconds * 1000 + stats.fastestTimeMiliseconds);
-                playerSaver.playerData progress = new playerSaver().LoadStats("player1", container);
-                Assert.True(progress.currentLevel >= 2);
-                Assert.Equal(Pushy3D.starCoins, progress.starCoins);
             }
             GameFixture.Idle(200);
             Assert.Equal(Pushy3D.GameState.LevelSelect, Pushy3D.currentGameState);
             Assert.Equal(2, Pushy3D.currentSLOT);
+        }
+
+        [Fact]
+        public void SpecialCoinAndTheStageReachedAreSavedAndReadBackAtTheNextStart()
+        {
+            Pushy3D game = PlayStage(2, "#######", "#1.C..#", "#######", Sealed);
+            Pushy3D.starCoins[2] = false;
+            Hold(Keys.Right, 20);
+            Assert.Null(BlockAt(game, 3, 1));
+            Assert.Equal(500, P1.Score);
+            game.enemies.Clear();
+            GameFixture.Idle(1);
+            Assert.True(game.stageCleared);
+            Pushy3D.currentSLOT = 0;
+            Pushy3D.starCoins = new bool[200];
+            GameFixture.Restart();
+            Assert.True(Pushy3D.starCoins[2]);
+            Assert.Equal(2, Pushy3D.currentSLOT);
+        }
+
+        [Fact]
+        public void StageClearSavesAScreenshotThatIsThePreviewOfItsStage()
+        {
+            Pushy3D game = GameFixture.Game;
+            using (StorageContainer container = Pushy3D.storageDevice.OpenContainer("Pushy3D"))
+            {
+                File.Delete(Path.Combine(container.Path, "game_2.image"));
+            }
+            game.ForgetPreview(2);
+            Assert.Same(Pushy3D.noPreviewTexture, game.Preview(2));
+            Assert.Same(Pushy3D.stageNotExistTexture, game.Preview(Pushy3D.maxGameLevel));
+            PlayStage(2, "#######", "#1....#");
+            Assert.True(game.stageCleared);
+            game.RunOneFrame();
+            Vector3 floor = GameFixture.OnScreen(new Vector3(2 * Cell, 0, Cell));
+            Color[] preview = new Color[1];
+            game.Preview(2).GetData(0, new Rectangle((int)floor.X / 4, (int)floor.Y * 200 / 720, 1, 1), preview, 0, 1);
+            GameFixture.AssertNear(GameFixture.Pixel(floor.X, floor.Y), preview[0]);
+            game.EndStage();
+        }
+
+        [Fact]
+        public void EscapePausesPlayAndItsMusicAndEscapeResumesBoth()
+        {
+            GameFixture.Game.EnterMainMenu();
+            GameFixture.Idle(1);
+            Play("#######", "#1....#", "#######", Sealed);
+            GameFixture.Press(Keys.Escape);
+            Assert.Equal(Pushy3D.GameState.Paused, Pushy3D.currentGameState);
+            Assert.True(Pushy3D.Sounds.MusicIsPaused());
+            GameFixture.Press(Keys.Escape);
+            Assert.Equal(Pushy3D.GameState.Playing, Pushy3D.currentGameState);
+            Assert.False(Pushy3D.Sounds.MusicIsPaused());
         }
 
         [Fact]
@@ -100,31 +171,52 @@ namespace Pushy3D.Tests
             Assert.Contains("4321", Pushy3D.p1HighscoreString);
             using (StorageContainer container = Pushy3D.storageDevice.OpenContainer("Pushy3D"))
             {
-                Assert.Contains(new HighscoreSaver().LoadStats("highscores", container), d => d.score == 4321);
+                bool saved = false;
+                foreach (HighscoreData d in new HighscoreSaver().LoadStats("highscores", container))
+                    if (d.score == 4321)
+                        saved = true;
+                Assert.True(saved);
             }
         }
 
         [Fact]
-        public void ArmedBombExplodesAndRemovesTheBombableBlockNextToIt()
+        public void ArmedBombExplodesAndRemovesTheBombableBlockNextToItButNotTheWalls()
         {
             Pushy3D game = Play("#######", "#1OB###", "#######", Sealed);
-            Block bomb = game.blocks.Single(b => b.isBomb);
+            Block bomb = BlockAt(game, 2, 1);
             Push(Keys.Right);
             Assert.True(bomb.timeTillExplode > 0);
             GameFixture.Idle(200);
             Assert.DoesNotContain(bomb, game.blocks);
-            Assert.DoesNotContain(game.blocks, b => b.gridLoc == new Vector2(3, 1));
-            Assert.Contains(game.blocks, b => b.gridLoc == new Vector2(4, 1));
+            Assert.Null(BlockAt(game, 3, 1));
+            Assert.NotNull(BlockAt(game, 2, 0));
+            Assert.NotNull(BlockAt(game, 3, 2));
         }
 
         [Fact]
         public void SnowballHittingAPlayerCostsALife()
         {
             Pushy3D game = Play("########", "#1....m#", "########", Sealed);
-            game.enemies.Single(e => e.myType == Enemy.enemyType.snowman).timeSinceLastThrow = 2.95f;
+            game.enemies[0].timeSinceLastThrow = 2.95f;
             GameFixture.Idle(20);
             Assert.Equal(2, P1.Lives);
             Assert.Empty(game.snowballs);
+        }
+
+        [Fact]
+        public void SnowmanAnimatesInPlayAndDrawsThroughTheSkinnedEffect()
+        {
+            Pushy3D game = Play("#######", "#1....#", "#######", "###m###", "#######", Sealed);
+            Enemy snowman = game.enemies[0];
+            Matrix[] start = (Matrix[])snowman.animationPlayer.GetSkinTransforms().Clone();
+            GameFixture.Idle(10);
+            Assert.NotEqual(start, snowman.animationPlayer.GetSkinTransforms());
+            Vector3 body = GameFixture.OnScreen(snowman.position + new Vector3(0, Block.size / 2, 0));
+            game.RunOneFrame();
+            Color with = GameFixture.Pixel(body.X, body.Y);
+            game.enemies.Remove(snowman);
+            game.RunOneFrame();
+            Assert.NotEqual(with, GameFixture.Pixel(body.X, body.Y));
         }
 
         [Fact]
@@ -132,11 +224,8 @@ namespace Pushy3D.Tests
         {
             Pushy3D game = Play("#########", "#1......#", "#########", "####r####");
             GameFixture.Idle(140);
-            Assert.Contains(game.webs, w => w.gridLoc == new Vector2(4, 3));
-            SpiderWeb web = new SpiderWeb();
-            web.gridLoc = new Vector2(2, 1);
-            web.position = new Vector3(2 * Cell, 0, Cell);
-            game.webs.Add(web);
+            Assert.Equal(new Vector2(4, 3), game.webs[0].gridLoc);
+            SpiderWeb web = WebAt(game, 2, 1);
             Hold(Keys.Right, 10);
             Assert.True(P1.stuckInWebTimer > 0);
             float x = P1.position.X;
@@ -151,7 +240,7 @@ namespace Pushy3D.Tests
         public void JackInTheBoxNextToAPlayerWindsUpThenAttacks()
         {
             Pushy3D game = Play("#####", "#1###", "#j###");
-            Enemy jack = game.enemies.Single();
+            Enemy jack = game.enemies[0];
             GameFixture.Idle(50);
             Assert.Equal(3, P1.Lives);
             GameFixture.Idle(20);
@@ -184,14 +273,21 @@ namespace Pushy3D.Tests
         }
 
         [Fact]
-        public void CollectingTheSpecialCoinSetsTheStagesStarCoin()
+        public void AvatarWalksFaintsOnASpikeIsStuckInAWebAndCelebratesTheClear()
         {
-            Pushy3D game = Play("#######", "#1.C..#", "#######", Sealed);
-            Pushy3D.starCoins[1] = false;
-            Hold(Keys.Right, 20);
-            Assert.True(Pushy3D.starCoins[1]);
-            Assert.DoesNotContain(game.blocks, b => b.isSpecialCoin);
-            Assert.Equal(500, P1.Score);
+            Pushy3D game = PlayStage(2, "#######", "#1..^.#", "#######", Sealed);
+            Hold(Keys.Right, 3);
+            Assert.Equal(AvatarHelper.AnimationType.Walk, P1.avatar.currentType);
+            for (int i = 0; i < 60 && P1.Lives == 3; i++)
+                GameFixture.Press(Keys.Right);
+            Assert.Equal(AvatarHelper.AnimationType.Faint, P1.avatar.currentType);
+            GameFixture.Idle(130);
+            WebAt(game, 2, 1);
+            Hold(Keys.Right, 10);
+            Assert.Equal(AvatarHelper.AnimationType.StuckInWeb, P1.avatar.currentType);
+            game.enemies.Clear();
+            GameFixture.Idle(1);
+            Assert.Equal(AvatarHelper.AnimationType.Celebrate, P1.avatar.currentType);
         }
     }
 }

@@ -1,40 +1,36 @@
-using System.Linq;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Graphics;
 using Xunit;
 
 namespace Pushy3D.Tests
 {
     public class StereoTests
     {
-        static Color BlockPixel(Pushy3D game, Block block)
-        {
-            game.RunOneFrame();
-            Vector3 top = game.GraphicsDevice.Viewport.Project(block.position + new Vector3(0, Block.size, 0),
-                Pushy3D.cameraProjectionMatrix, Pushy3D.cameraViewMatrix, Matrix.Identity);
-            Color[] pixel = new Color[1];
-            game.GraphicsDevice.GetBackBufferData(new Rectangle((int)top.X, (int)top.Y, 1, 1), pixel, 0, 1);
-            return pixel[0];
-        }
-
+        /// <summary>
+        /// Each eye's pass clears to cornflower blue where the plain scene clears to black, and
+        /// the combined eyes show the block as the plain scene does.
+        /// </summary>
         [Fact]
         public void StereoFrameCombinesBothEyesIntoTheScene()
         {
             Pushy3D game = GameFixture.Game;
             Pushy3D.sfxON = false;
-            game.LoadStage(new[] { "#######", "#1.B..#", "#######", "###s###", "#######" }, 1);
+            game.LoadStage(new string[] { "#######", "#1.B..#", "#######", "###s###", "#######" }, 1);
             GameFixture.Idle(40);
-            Block block = game.blocks.Single(b => b.gridLoc == new Vector2(3, 1));
+            Vector3 top = GameFixture.OnScreen(new Vector3(3 * 2 * Block.size, Block.size, 2 * Block.size));
             Pushy3D.stereoON = false;
-            Color plain = BlockPixel(game, block);
+            game.RunOneFrame();
+            Color plainBlock = GameFixture.Pixel(top.X, top.Y);
+            Color plainOutside = GameFixture.Pixel(4, 716);
             Pushy3D.stereoON = true;
-            Color stereo = BlockPixel(game, block);
+            game.RunOneFrame();
+            Color stereoBlock = GameFixture.Pixel(top.X, top.Y);
+            Color stereoOutside = GameFixture.Pixel(4, 716);
             Pushy3D.stereoON = false;
             game.EndStage();
-            Assert.NotEqual(Color.CornflowerBlue, plain);
-            Assert.InRange(stereo.R, plain.R - 8, plain.R + 8);
-            Assert.InRange(stereo.G, plain.G - 8, plain.G + 8);
-            Assert.InRange(stereo.B, plain.B - 8, plain.B + 8);
+            Assert.Equal(Color.Black, plainOutside);
+            GameFixture.AssertNear(Color.CornflowerBlue, stereoOutside);
+            Assert.NotEqual(Color.Black, plainBlock);
+            GameFixture.AssertNear(plainBlock, stereoBlock);
         }
     }
 }
