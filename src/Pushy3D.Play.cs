@@ -67,12 +67,6 @@ namespace Pushy3D
             floor.model = models["floor"];
             iceTile.model = models["ice"];
             iceTile.scale = Block.size;
-            using (StorageContainer container = storageDevice.OpenContainer("Pushy3D"))
-            {
-                bool[] saved = new playerSaver().LoadStats("player1", container).starCoins;
-                if (saved != null)
-                    starCoins = saved;
-            }
         }
 
         internal void LoadStage(int slot)

@@ -188,7 +188,10 @@ namespace Pushy3D
                 maxGameLevel++;
             using (StorageContainer container = storageDevice.OpenContainer("Pushy3D"))
             {
-                currentSLOT = new playerSaver().LoadStats("player1", container).currentLevel;
+                playerSaver.playerData saved = new playerSaver().LoadStats("player1", container);
+                currentSLOT = saved.currentLevel;
+                if (saved.starCoins != null)
+                    starCoins = saved.starCoins;
             }
             currentSLOT = (int)MathHelper.Clamp(currentSLOT, 0, Math.Max(maxGameLevel - 1, 0));
 
