@@ -50,7 +50,6 @@ namespace Pushy3D
         internal bool stageCleared;
         bool screenshotPending;
         GameTime lastDrawTime = new GameTime();
-        Enemy walker;
         Random random = new Random();
 
         void LoadPlayContent()
@@ -252,11 +251,11 @@ namespace Pushy3D
         }
 
         /// <summary>
-        /// Taken for a sliding block: off the board, a block's cell or a player's cell.
+        /// Taken for a sliding block: off the board, another block's cell or a player's cell.
         /// </summary>
-        bool Taken(Vector2 cell)
+        bool Taken(GameObject block, Vector2 cell)
         {
-            if (!InBoard(cell) || AnyAt(blocks, cell, null))
+            if (!InBoard(cell) || AnyAt(blocks, cell, block))
                 return true;
             for (int i = 0; i < players.Length; i++)
                 if (Active(i) && CellOf(players[i].position) == cell)
@@ -558,7 +557,7 @@ namespace Pushy3D
                 Sounds.PlaySound("push");
             if (b.isBomb && b.timeTillExplode <= -1)
                 b.timeTillExplode = 3;
-            if (Taken(b.gridLoc + dir))
+            if (Taken(b, b.gridLoc + dir))
             {
                 if (b.breakable)
                 {
@@ -576,9 +575,9 @@ namespace Pushy3D
 
         /// <summary>
         /// Moves a body cell to cell towards (dir): it goes to its cell's centre, then claims the
-        /// next cell unless blocked(next) says no, in which case it stops there and false is returned.
+        /// next cell unless blocked(o, next) says no, in which case it stops there and false is returned.
         /// </summary>
-        static bool Advance(GameObject o, Vector2 dir, float distance, Func<Vector2, bool> blocked)
+        static bool Advance(GameObject o, Vector2 dir, float distance, Func<GameObject, Vector2, bool> blocked)
         {
             while (distance > 0)
             {
@@ -586,7 +585,7 @@ namespace Pushy3D
                 float left = Vector3.Distance(o.position, target);
                 if (left < 0.01f)
                 {
-                    if (dir == Vector2.Zero || blocked(o.gridLoc + dir))
+                    if (dir == Vector2.Zero || blocked(o, o.gridLoc + dir))
                         return false;
                     o.gridLoc += dir;
                     continue;
@@ -751,12 +750,11 @@ namespace Pushy3D
         /// </summary>
         void Walk(Enemy e, float step)
         {
-            walker = e;
-            if (Advance(e, new Vector2(e.xDir, e.zDir), e.Speed * step, WalkerBlocked))
+            if (Advance(e, new Vector2(e.xDir, e.zDir), e.Speed * step, EnemyBlocked))
                 return;
             List<Vector2> free = new List<Vector2>();
             foreach (Vector2 d in new[] { Vector2.UnitX, -Vector2.UnitX, Vector2.UnitY, -Vector2.UnitY })
-                if (!WalkerBlocked(e.gridLoc + d))
+                if (!EnemyBlocked(e, e.gridLoc + d))
                     free.Add(d);
             Vector2 dir = free.Count > 0 ? free[random.Next(free.Count)] : Vector2.Zero;
             e.xDir = (int)dir.X;
@@ -766,11 +764,11 @@ namespace Pushy3D
         }
 
         /// <summary>
-        /// Blocked for the walking enemy (walker): off the board, a block's cell or another enemy's cell.
+        /// Blocked for a walking enemy: off the board, a block's cell or another enemy's cell.
         /// </summary>
-        bool WalkerBlocked(Vector2 cell)
+        bool EnemyBlocked(GameObject enemy, Vector2 cell)
         {
-            return !InBoard(cell) || AnyAt(blocks, cell, null) || AnyAt(enemies, cell, walker);
+            return !InBoard(cell) || AnyAt(blocks, cell, null) || AnyAt(enemies, cell, enemy);
         }
 
         void Throw(Enemy e)
