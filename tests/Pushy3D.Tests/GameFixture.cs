@@ -57,6 +57,16 @@ namespace Pushy3D.Tests
         }
 
         /// <summary>
+        /// Lets the particles of earlier tests die out: they age only in the game's own loop, so
+        /// they would otherwise still be drawn over a board that a test reads pixels from.
+        /// </summary>
+        public static void ExpireParticles()
+        {
+            foreach (ParticleSystem system in Pushy3D.particleSystems.Values)
+                system.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromMinutes(1)));
+        }
+
+        /// <summary>
         /// The back buffer's pixel at a point of the screen.
         /// </summary>
         public static Color Pixel(float x, float y)

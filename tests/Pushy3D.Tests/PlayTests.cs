@@ -34,6 +34,7 @@ namespace Pushy3D.Tests
             rows.CopyTo(lines, 0);
             lines[rows.Length] = "#######";
             game.LoadStage(lines, slot);
+            GameFixture.ExpireParticles();
             GameFixture.Idle(40);
             Assert.Equal(Pushy3D.objectTransitionState.finished, Pushy3D.objectsSTATE);
             return game;

@@ -15,6 +15,7 @@ namespace Pushy3D.Tests
             Pushy3D game = GameFixture.Game;
             Pushy3D.sfxON = false;
             game.LoadStage(new string[] { "#######", "#1.B..#", "#######", "###s###", "#######" }, 1);
+            GameFixture.ExpireParticles();
             GameFixture.Idle(40);
             Vector3 top = GameFixture.OnScreen(new Vector3(3 * 2 * Block.size, Block.size, 2 * Block.size));
             Pushy3D.stereoON = false;
