@@ -87,6 +87,29 @@ namespace Pushy3D.Tests
             Assert.Equal(0, pushed.xVel);
         }
 
+        /// <summary>
+        /// A narrow board drawn first leaves its floor's placement in the effect; the wide board's
+        /// first frame must show its own floor out at its ends, and the player's model.
+        /// </summary>
+        [Fact]
+        public void EachBoardIsDrawnWithItsOwnFloorAndThePlayerFromItsFirstFrame()
+        {
+            Pushy3D game = Play("#######", "#1....#", "#######", "#.....#", "#.....#", "#.....#", "#.....#", "#.....#", "#.....#", "#######", Sealed);
+            game.RunOneFrame();
+            Play("###############", "#1............#", "#.............#", "###############", Sealed);
+            Vector3 end = GameFixture.OnScreen(new Vector3(13 * Cell, 0, Cell));
+            Vector3 player = GameFixture.OnScreen(P1.position + new Vector3(0, Block.size, 0));
+            game.RunOneFrame();
+            Assert.NotEqual(Color.Black, GameFixture.Pixel(end.X, end.Y));
+            Color withPlayer = GameFixture.Pixel(player.X, player.Y);
+            Microsoft.Xna.Framework.Graphics.Model model = P1.model;
+            P1.model = null;
+            game.RunOneFrame();
+            P1.model = model;
+            Assert.NotEqual(withPlayer, GameFixture.Pixel(player.X, player.Y));
+            game.EndStage();
+        }
+
         [Fact]
         public void BlockCrushingTheLastEnemiesScoresMoreForEachAndClearsTheStageKeepingItsTime()
         {

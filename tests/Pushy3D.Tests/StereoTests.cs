@@ -7,7 +7,8 @@ namespace Pushy3D.Tests
     {
         /// <summary>
         /// Each eye's pass clears to cornflower blue where the plain scene clears to black, and
-        /// the combined eyes show the block as the plain scene does.
+        /// the combined eyes show the block as the plain scene does: red from the left eye, green
+        /// and blue from the right.
         /// </summary>
         [Fact]
         public void StereoFrameCombinesBothEyesIntoTheScene()
@@ -32,6 +33,12 @@ namespace Pushy3D.Tests
             GameFixture.AssertNear(Color.CornflowerBlue, stereoOutside);
             Assert.NotEqual(Color.Black, plainBlock);
             GameFixture.AssertNear(plainBlock, stereoBlock);
+            game.stereoEffect.DrawRed();
+            game.GraphicsDevice.Clear(Color.Red);
+            game.stereoEffect.DrawCyan();
+            game.GraphicsDevice.Clear(new Color(0, 200, 100));
+            game.stereoEffect.DrawFinal();
+            GameFixture.AssertNear(new Color(255, 200, 100), GameFixture.Pixel(640, 360));
         }
     }
 }
