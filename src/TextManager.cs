@@ -116,7 +116,11 @@ namespace Pushy3D
 
                 // The title is repeated in yellow even when content is not loaded.
                 if (texts_.Count > 0)
+                {
+                    if (texts_[0].lines_ == null)
+                        CalculateLines(texts_[0]);
                     spriteBatch.DrawString(texts_[0].Font, texts_[0].lines_[0], new Vector2(800, 210), Color.Yellow);
+                }
                 spriteBatch.End();
             }
         }

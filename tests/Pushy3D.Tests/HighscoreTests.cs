@@ -118,19 +118,34 @@ namespace Pushy3D.Tests
             Color[] pixels = new Color[1280 * 720];
             game.GraphicsDevice.GetBackBufferData(pixels);
             int line = Pushy3D.menuFont.LineSpacing;
-            Assert.True(RedPixels(pixels, 360 - 2 + line, line) > 20, "own entry drawn red");
-            Assert.Equal(0, RedPixels(pixels, 360 - 2, line));
+            Assert.True(RedPixels(pixels, 360 - 2 + line, line, false) > 20, "own entry drawn red");
+            Assert.Equal(0, RedPixels(pixels, 360 - 2, line, false));
+            game.ShowHighscores(true);
+            Pushy3D.contentLoaded = false;
+            try
+            {
+                game.RunOneFrame();
+            }
+            finally
+            {
+                Pushy3D.contentLoaded = true;
+            }
+            game.GraphicsDevice.GetBackBufferData(pixels);
+            Assert.True(RedPixels(pixels, 210, line, true) > 20, "title drawn yellow before content is loaded");
             game.EnterMainMenu();
         }
 
-        static int RedPixels(Color[] pixels, int top, int height)
+        /// <summary>
+        /// Red pixels, or yellow ones (red and green), in a band of the page.
+        /// </summary>
+        static int RedPixels(Color[] pixels, int top, int height, bool yellow)
         {
             int count = 0;
             for (int y = top; y < top + height; y++)
                 for (int x = 200; x < 900; x++)
                 {
                     Color c = pixels[y * 1280 + x];
-                    if (c.R > 200 && c.G < 60 && c.B < 60)
+                    if (c.R > 200 && (yellow ? c.G > 200 : c.G < 60) && c.B < 60)
                         count++;
                 }
             return count;
