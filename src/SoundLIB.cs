@@ -232,12 +232,11 @@ public class SoundLIB
     {
         for (int i = 0; i < SoundCue.Length; i++)
         {
-            // Only the first pooled cue with a matching Name is stopped. Its slot becomes reusable
-            // once it reports stopped.
+            // Every pooled cue with a matching Name is stopped. Its slot becomes reusable once it
+            // reports stopped.
             if (SoundCue[i] != null && SoundCue[i].Name == SoundName)
             {
                 SoundCue[i].Stop(AudioStopOptions.Immediate);
-                break;
             }
         }
     }
