@@ -70,7 +70,7 @@ namespace Pushy3D
             //calulate reflectionViewMatrix
             reflectionViewMatrix = UpdateReflectiveMatrices();
 
-            float addition = Pushy3D.cameraPosition.Y + (planeHeight * 2);
+            float addition = (planeHeight * 2) - Pushy3D.cameraPosition.Y;
             Vector3 reflectionCameraPosition = new Vector3(Pushy3D.cameraPosition.X, addition, Pushy3D.cameraPosition.Z);
             Vector3 normal = new Vector3(0, 1, 0);
             normal.Normalize();
