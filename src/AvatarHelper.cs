@@ -246,7 +246,7 @@ namespace Pushy3D
                 Pushy3D.players[idx].pushing &&
                 Pushy3D.players[idx].canPush)
             {
-                PlayOtherAnimation(3);
+                PlayOtherAnimation(5);
                 currentType = AnimationType.Push;
             }
 
