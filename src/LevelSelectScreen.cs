@@ -254,7 +254,7 @@ namespace Pushy3D
                     // drawn with a placeholder.
                     if (Tiles[i].Texture == null || Tiles[i].Texture == Pushy3D.stageNotExistTexture) { skip = true; }
                     //Stop 'next' not existing tiles (as vocab shows them on the level select screen)
-                    if (Pushy3D.currentSLOT > Pushy3D.maxGameLevel - 2 && Tiles[i].Position.X - PresetPositions[2].X > 40) { skip = true; }
+                    if (Pushy3D.currentSLOT > Pushy3D.maxGameLevel - 2 && Tiles[i].Position.X - getDestination(2).X > 40) { skip = true; }
                 }
                 else
                 {
