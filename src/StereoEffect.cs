@@ -19,7 +19,7 @@ namespace Pushy3D
         /// Half the eye separation. The red pass shifts by -factor and the cyan pass by +factor, so
         /// with factor 1 the two views are 2 units apart along X.
         /// </summary>
-        public float factor = -0.2f;
+        public float factor = 1f;
 
         public StereoEffect(GraphicsDevice device)
         {
@@ -50,12 +50,8 @@ namespace Pushy3D
             combine = content.Load<Effect>("Effects/Combine");
         }
 
-        /// <summary>
-        /// Sets factor to 1 here, so DrawCyan reuses that value only if it runs after this call.
-        /// </summary>
         public void DrawRed()
         {
-            factor = 1f;
             device.SetRenderTarget(renderTarget1);
             device.Clear(Color.CornflowerBlue);
             stereo.Parameters["View"].SetValue(Pushy3D.cameraViewMatrix);
