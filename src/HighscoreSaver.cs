@@ -34,7 +34,7 @@ namespace Pushy3D
             string filePath = Path.Combine(container.Path, string.Format("{0}.stats", saveName));
 
             // Open the file, creating it if necessary.
-            FileStream stream = File.Open(filePath, FileMode.OpenOrCreate, FileAccess.Write, FileShare.None);
+            using FileStream stream = File.Open(filePath, FileMode.OpenOrCreate, FileAccess.Write, FileShare.None);
             // OpenOrCreate does not truncate, so bytes past the new end of the file can remain.
             // The leading count is what keeps LoadStats from reading them.
             BinaryWriter writer = new BinaryWriter(stream, Encoding.UTF8);
@@ -117,7 +117,7 @@ namespace Pushy3D
             string filePath = Path.Combine(container.Path, string.Format("{0}.stats", saveName));
 
             // Open the file, creating it if necessary.
-            FileStream stream = File.Open(filePath, FileMode.OpenOrCreate, FileAccess.Write, FileShare.None);
+            using FileStream stream = File.Open(filePath, FileMode.OpenOrCreate, FileAccess.Write, FileShare.None);
             // As in EraseStats, the file is not truncated, so the count written first bounds what
             // is read back.
             BinaryWriter writer = new BinaryWriter(stream, Encoding.UTF8);
@@ -157,7 +157,7 @@ namespace Pushy3D
             if (!File.Exists(filePath))
                 return null;
 
-            FileStream stream = File.Open(filePath, FileMode.Open, FileAccess.Read);
+            using FileStream stream = File.Open(filePath, FileMode.Open, FileAccess.Read);
             BinaryReader reader = new BinaryReader(stream, Encoding.UTF8);
 
             // Read the highscores.

@@ -65,7 +65,7 @@ namespace Pushy3D
                 // File layout: an Int32 pixel count, then that many UInt32 pixels.
                 string filename = Path.Combine(container.Path, string.Format("{0}.image", contentName));
 
-                FileStream stream = File.Open(filename, FileMode.Create, FileAccess.Write, FileShare.None);
+                using FileStream stream = File.Open(filename, FileMode.Create, FileAccess.Write, FileShare.None);
                 BinaryWriter writer = new BinaryWriter(stream, System.Text.Encoding.UTF8);
 
                 writer.Write(recordData.ScreenShot.Length);
@@ -96,7 +96,7 @@ namespace Pushy3D
             if (!File.Exists(filename))
                 return null;
 
-            FileStream stream = File.Open(filename, FileMode.OpenOrCreate, FileAccess.Read);
+            using FileStream stream = File.Open(filename, FileMode.OpenOrCreate, FileAccess.Read);
 
             ScreenCaptureData recordData = new ScreenCaptureData();
 

@@ -30,7 +30,7 @@ namespace Pushy3D
 
             string filename = Path.Combine(container.Path, String.Format("{0}.stats", saveName));
             // Create overwrites any existing file, so the old record is replaced.
-            FileStream fileStream = File.Open(filename, FileMode.Create, FileAccess.Write, FileShare.None);
+            using FileStream fileStream = File.Open(filename, FileMode.Create, FileAccess.Write, FileShare.None);
             BinaryWriter binaryWriter = new BinaryWriter(fileStream, System.Text.Encoding.UTF8);
 
             binaryWriter.Write(s.fastestTimeMinutes);
@@ -55,7 +55,7 @@ namespace Pushy3D
             }
 
 
-            FileStream fileStream = File.Open(filename, FileMode.OpenOrCreate, FileAccess.Read);
+            using FileStream fileStream = File.Open(filename, FileMode.OpenOrCreate, FileAccess.Read);
             StatsData s = new StatsData();
             BinaryReader binaryReader = new BinaryReader(fileStream, System.Text.Encoding.UTF8);
 

@@ -32,7 +32,7 @@ namespace Pushy3D
 
             // FileMode.Create overwrites any earlier save with the same name.
             string filename = Path.Combine(container.Path, string.Format("{0}.playerData", saveName));
-            FileStream stream = File.Open(filename, FileMode.Create, FileAccess.Write, FileShare.None);
+            using FileStream stream = File.Open(filename, FileMode.Create, FileAccess.Write, FileShare.None);
             BinaryWriter buffer = new BinaryWriter(stream, Encoding.UTF8);
             // The field order of name, then level, then coins must match the read order in
             // LoadStats.
@@ -59,7 +59,7 @@ namespace Pushy3D
                 playerData dummy = new playerData();
                 return dummy;
             } 
-            FileStream stream = File.Open(filename, FileMode.OpenOrCreate, FileAccess.Read);
+            using FileStream stream = File.Open(filename, FileMode.OpenOrCreate, FileAccess.Read);
             playerData save = new playerData();
             BinaryReader buffer = new BinaryReader(stream, Encoding.UTF8);
             save.name = buffer.ReadString();
