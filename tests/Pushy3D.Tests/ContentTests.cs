@@ -20,6 +20,7 @@ namespace Pushy3D.Tests
         {
             GraphicsDevice device = GameFixture.Game.GraphicsDevice;
             ParticleSystem stars = Pushy3D.particleSystems[Pushy3D.ParticleState.Star];
+            Matrix projection = Pushy3D.cameraProjectionMatrix;
             Pushy3D.cameraViewMatrix = Matrix.CreateLookAt(new Vector3(0, 0, 300), Vector3.Zero, Vector3.Up);
             Pushy3D.cameraProjectionMatrix = Matrix.CreatePerspectiveFieldOfView(MathHelper.PiOver4, 1, 1, 2000);
             for (int i = 0; i < 20; i++)
@@ -29,6 +30,7 @@ namespace Pushy3D.Tests
             stars.Draw(GameFixture.Frame);
             Color[] pixels = new Color[1280 * 720];
             device.GetBackBufferData(pixels);
+            Pushy3D.cameraProjectionMatrix = projection;
             Assert.NotEqual(-1, Array.FindIndex(pixels, IsNotBlack));
         }
 
