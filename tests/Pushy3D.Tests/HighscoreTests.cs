@@ -118,8 +118,8 @@ namespace Pushy3D.Tests
             Color[] pixels = new Color[1280 * 720];
             game.GraphicsDevice.GetBackBufferData(pixels);
             int line = Pushy3D.menuFont.LineSpacing;
-            Assert.True(RedPixels(pixels, 360 - 2 + line, line, false) > 20, "own entry drawn red");
-            Assert.Equal(0, RedPixels(pixels, 360 - 2, line, false));
+            Assert.True(RedOrYellowPixels(pixels, 360 - 2 + line, line, false) > 20, "own entry drawn red");
+            Assert.Equal(0, RedOrYellowPixels(pixels, 360 - 2, line, false));
             game.ShowHighscores(true);
             Pushy3D.contentLoaded = false;
             try
@@ -131,14 +131,14 @@ namespace Pushy3D.Tests
                 Pushy3D.contentLoaded = true;
             }
             game.GraphicsDevice.GetBackBufferData(pixels);
-            Assert.True(RedPixels(pixels, 210, line, true) > 20, "title drawn yellow before content is loaded");
+            Assert.True(RedOrYellowPixels(pixels, 210, line, true) > 20, "title drawn yellow before content is loaded");
             game.EnterMainMenu();
         }
 
         /// <summary>
         /// Red pixels, or yellow ones (red and green), in a band of the page.
         /// </summary>
-        static int RedPixels(Color[] pixels, int top, int height, bool yellow)
+        static int RedOrYellowPixels(Color[] pixels, int top, int height, bool yellow)
         {
             int count = 0;
             for (int y = top; y < top + height; y++)
