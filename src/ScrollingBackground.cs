@@ -29,20 +29,20 @@ namespace Pushy3D
             hTexturesize = new Vector2(mytexture.Width, 0);
         }
 
-        public void UpdateX(float deltaY)
+        public void UpdateX(float deltaX)
         {
             // The most recent Update call picks the axis Draw scrolls along.
             vScroll = false;
-            screenpos.X += deltaY;
+            screenpos.X += deltaX;
             // C# % keeps the dividend's sign, so X stays within one texture width of zero and
             // turns negative when scrolling back.
             screenpos.X = screenpos.X % mytexture.Width;
         }
 
-        public void UpdateY(float deltaX)
+        public void UpdateY(float deltaY)
         {
             vScroll = true;
-            screenpos.Y += deltaX;
+            screenpos.Y += deltaY;
             screenpos.Y = screenpos.Y % mytexture.Height;
         }
 
