@@ -122,10 +122,8 @@ namespace Pushy3D
                                     * worldMatrix;
 
                                 //Camera position as the eye vector.
-                                Vector4 matEye = new Vector4(Pushy3D.cameraPosition.X,
+                                Vector4 vecEye = new Vector4(Pushy3D.cameraPosition.X,
                                     Pushy3D.cameraPosition.Y, Pushy3D.cameraPosition.Z, 0);
-
-                                Matrix matInvTransWorld = Matrix.Invert(worldMatrix);
 
                                 //Calculate the Light Direction Vector.
                                 Vector4 vecLightDir = new Vector4(0.5f, 1.0f, 0, 1);
@@ -138,12 +136,12 @@ namespace Pushy3D
                                 //changed between each set of vertices.
                                 Pushy3D.Effect_NormalMapping.Parameters["matWorld"].SetValue(matWorld);
 
-                                Pushy3D.Effect_NormalMapping.Parameters["vecEye"].SetValue(matEye);
+                                Pushy3D.Effect_NormalMapping.Parameters["vecEye"].SetValue(vecEye);
                                 Pushy3D.Effect_NormalMapping.Parameters["vecLightDir"].SetValue(vecLightDir);
 
                                 //Set the textures to their corresponding textures.
-                                Pushy3D.Effect_NormalMapping.Parameters["ColorMap"].SetValue((Texture)colorMap);
-                                Pushy3D.Effect_NormalMapping.Parameters["NormalMap"].SetValue((Texture)normalMap);
+                                Pushy3D.Effect_NormalMapping.Parameters["ColorMap"].SetValue(colorMap);
+                                Pushy3D.Effect_NormalMapping.Parameters["NormalMap"].SetValue(normalMap);
 
                                 Pushy3D.Effect_NormalMapping.Parameters["A"].SetValue(0.5f);
 
@@ -330,10 +328,8 @@ namespace Pushy3D
                                     * Matrix.Identity;
 
                                 //Camera position as the eye vector.
-                                Vector4 matEye = new Vector4(Pushy3D.cameraPosition.X,
+                                Vector4 vecEye = new Vector4(Pushy3D.cameraPosition.X,
                                     Pushy3D.cameraPosition.Y, Pushy3D.cameraPosition.Z, 0);
-
-                                Matrix matInvTransWorld = Matrix.Invert(Matrix.Identity);
 
                                 //Calculate the Light Direction Vector.
                                 Vector4 vecLightDir = new Vector4(0.5f, 1.0f, 0, 1);
@@ -346,12 +342,12 @@ namespace Pushy3D
                                 //changed between each set of vertices.
                                 Pushy3D.Effect_NormalMapping.Parameters["matWorld"].SetValue(matWorld);
 
-                                Pushy3D.Effect_NormalMapping.Parameters["vecEye"].SetValue(matEye);
+                                Pushy3D.Effect_NormalMapping.Parameters["vecEye"].SetValue(vecEye);
                                 Pushy3D.Effect_NormalMapping.Parameters["vecLightDir"].SetValue(vecLightDir);
 
                                 //Set the textures to their corresponding textures.
-                                Pushy3D.Effect_NormalMapping.Parameters["ColorMap"].SetValue((Texture)colorMap);
-                                Pushy3D.Effect_NormalMapping.Parameters["NormalMap"].SetValue((Texture)normalMap);
+                                Pushy3D.Effect_NormalMapping.Parameters["ColorMap"].SetValue(colorMap);
+                                Pushy3D.Effect_NormalMapping.Parameters["NormalMap"].SetValue(normalMap);
 
                                 Pushy3D.Effect_NormalMapping.Parameters["A"].SetValue(0.5f);
 
