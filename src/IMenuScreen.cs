@@ -37,8 +37,6 @@ namespace Pushy3D
         public IMenuScreen(List<Menu_Object> tiles,string backgroundTexture)
         {
             TextureName = backgroundTexture;
-            // Set by callers to request a one-step slide; Update consumes it only when no
-            // transition is running, so a request made mid-slide waits until the tiles settle.
             plane = new planeReflection(6615,6615,Vector3.Zero, 0f);
             this.Tiles = tiles;
             for (int i = 0; i < Tiles.Count; i++)
@@ -155,7 +153,6 @@ namespace Pushy3D
         public void Draw(GameTime gameTime, GraphicsDeviceManager graphics, SpriteBatch spritebatch)
         {
             plane.DrawReflectionMap(RenderReflection);
-            float elapsedTime = (float)gameTime.ElapsedGameTime.TotalSeconds;
             Matrix world = Matrix.CreateTranslation(new Vector3(0f, -105.0f, -210f));
             // This camera matrix is used only for the reflecting plane; the tiles are drawn with
             // the world matrix as their view.

@@ -47,7 +47,7 @@ namespace Pushy3D
             {
                 // Slots step 512 along X and -512 along Z, so slot 2 sits at (1024, 0, -1024)
                 // before the shift in getDestination.
-                Vector3 p = new Vector3((float)i * 512, 0, (float)i * -512);
+                Vector3 p = new Vector3(i * 512, 0, i * -512);
                 PresetPositions.Add(p);
                 Tile_Object t = new Tile_Object();
                 t.isLoading = true;
@@ -204,9 +204,9 @@ namespace Pushy3D
         private Vector3 getDestination(int idX)
         {
             // Shifts every slot 512 left on X, so slot 0 lands at X = -512 and slot 2 at X = 512.
-            Vector3 modif_TM = new Vector3(-512, 0, 0);
+            Vector3 slotShift = new Vector3(-512, 0, 0);
             // idX must be within 0..4 or the list index throws.
-            return PresetPositions[idX] + modif_TM;
+            return PresetPositions[idX] + slotShift;
         }
         #endregion
         #region Drawing
@@ -217,13 +217,12 @@ namespace Pushy3D
         public void Draw(GameTime gameTime, GraphicsDeviceManager graphics, SpriteBatch spritebatch)
         {
             plane.DrawReflectionMap(RenderReflection);
-            float delta = (float) gameTime.ElapsedGameTime.TotalSeconds;
 
             #region Matrices
             // Used as the view matrix for the tiles, moving the scene 105 down and 210 away from
             // the camera.
             Matrix worldMatrix = Matrix.CreateTranslation(new Vector3(0, -105, -210));
-            Matrix worldMatrix2 = Matrix.CreateTranslation(new Vector3(0, -3255, -2625)) *
+            Matrix cam = Matrix.CreateTranslation(new Vector3(0, -3255, -2625)) *
                                     Matrix.CreateRotationX(MathHelper.ToRadians(55));
             #endregion
             #region Background Image
@@ -360,9 +359,9 @@ namespace Pushy3D
 
             #region Draw Reflective Floor
             //Draw the Reflective Floor!
-            Matrix wmat = Matrix.CreateTranslation(0, 40 * 50, 42 * 50) *
+            Matrix camMatrix = Matrix.CreateTranslation(0, 40 * 50, 42 * 50) *
                     Matrix.CreateRotationX(MathHelper.ToRadians(-52));
-            plane.Draw(worldMatrix2 * wmat, Pushy3D.cameraProjectionMatrix, gameTime);
+            plane.Draw(cam * camMatrix, Pushy3D.cameraProjectionMatrix, gameTime);
             #endregion [Draw Reflective Floor]
 
             #region Draw Debug Text
