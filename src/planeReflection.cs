@@ -27,12 +27,12 @@ namespace Pushy3D
         VertexPositionTexture[] planeVertices;
         public float planeHeight;
 
-        public planeReflection(int width, int height, Vector3 position, float waterHeight)
+        public planeReflection(int width, int height, Vector3 position, float planeHeight)
         {
             WIDTH = width;
             HEIGHT = height;
             this.position = position;
-            planeHeight = waterHeight;
+            this.planeHeight = planeHeight;
         }
 
         public delegate void RenderReflectionHandler(Matrix view, Vector3 reflectionCamPosition);
@@ -70,20 +70,8 @@ namespace Pushy3D
             //calulate reflectionViewMatrix
             reflectionViewMatrix = UpdateReflectiveMatrices();
 
-            float addition = (planeHeight * 2) - Pushy3D.cameraPosition.Y;
-            Vector3 reflectionCameraPosition = new Vector3(Pushy3D.cameraPosition.X, addition, Pushy3D.cameraPosition.Z);
-            Vector3 normal = new Vector3(0, 1, 0);
-            normal.Normalize();
-            // This is the plane y = 3 in world space. Planes transform by the inverse transpose of
-            // the point transform, which moves it into the reflection view's clip space.
-            Vector4 planeCoeff = new Vector4(normal, -3f);
-
-            Matrix m = reflectionViewMatrix * Pushy3D.cameraProjectionMatrix;
-            Matrix i = Matrix.Invert(m);
-            i = Matrix.Transpose(i);
-            planeCoeff = Vector4.Transform(planeCoeff, i);
-
-            Plane clipPlane = new Plane(planeCoeff);
+            float reflectionCameraY = (planeHeight * 2) - Pushy3D.cameraPosition.Y;
+            Vector3 reflectionCameraPosition = new Vector3(Pushy3D.cameraPosition.X, reflectionCameraY, Pushy3D.cameraPosition.Z);
 
             device.SetRenderTarget(reflectionRT);
             device.Clear(ClearOptions.Target | ClearOptions.DepthBuffer, Color.Black, 1, 0);
