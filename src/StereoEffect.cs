@@ -32,7 +32,6 @@ namespace Pushy3D
         /// </summary>
         public void Initialize()
         {
-            PresentationParameters pp = device.PresentationParameters;
             renderTarget1 = new RenderTarget2D(device,
                                               device.Viewport.Width,
                                               device.Viewport.Height,
