@@ -147,14 +147,14 @@ namespace Pushy3D
                 {
                     // Walk advances by elapsed plus elapsed times this factor. At 16 ms per frame
                     // that is 32 ms normally, or 48 ms with the speed-up.
-                    long totalTicks = (hasSpeedUP) ? (2) : (1);
+                    long extraTimeFactor = (hasSpeedUP) ? (2) : (1);
 
-                    customAnimations[0].Update(gameTime.ElapsedGameTime + new TimeSpan(gameTime.ElapsedGameTime.Ticks * totalTicks), true);
+                    customAnimations[0].Update(gameTime.ElapsedGameTime + new TimeSpan(gameTime.ElapsedGameTime.Ticks * extraTimeFactor), true);
                     currentBoneTransforms = customAnimations[0].BoneTransforms;
                 }
                 else
                 {
-                    TimeSpan updateTime = TimeSpan.Zero;
+                    TimeSpan skippedTime = TimeSpan.Zero;
                     // e.g. Kick (6) gives slot 2.
                     int customIndex = (int)currentType - 4;
 
@@ -162,11 +162,11 @@ namespace Pushy3D
                     {
                         // Subtracting 55% of the frame time plays the web animation at 45% speed:
                         // a 20 ms frame advances 9 ms.
-                        updateTime = new TimeSpan((long)(gameTime.ElapsedGameTime.Ticks * 0.55f));
+                        skippedTime = new TimeSpan((long)(gameTime.ElapsedGameTime.Ticks * 0.55f));
                     }
 
                     // Play the animation
-                    customAnimations[customIndex].Update(gameTime.ElapsedGameTime - updateTime, false);
+                    customAnimations[customIndex].Update(gameTime.ElapsedGameTime - skippedTime, false);
                     currentBoneTransforms = customAnimations[customIndex].BoneTransforms;
 
                     // Exact equality relies on non-looping playback stopping at Length. Rewinding

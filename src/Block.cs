@@ -109,10 +109,10 @@ namespace Pushy3D
                             double seconds = gameTime.TotalGameTime.TotalSeconds;
                             float sinResult = (float)Math.Sin(seconds * 6) + 1;
 
-                            float val = sinResult * 0.5f;
-                            float newVal = 3 * (val);
+                            float pulse = sinResult * 0.5f;
+                            float red = 3 * (pulse);
 
-                            effect.AmbientLightColor = new Vector3(newVal, 0, 0);
+                            effect.AmbientLightColor = new Vector3(red, 0, 0);
                         }
                     }
                     mesh.Draw();

@@ -121,16 +121,16 @@ namespace Pushy3D
                 {
                     foreach (Effect effect in mesh.Effects)
                     {
-                        Matrix vm;
+                        Matrix skinnedWorld;
                         // There is no per-mesh bone transform here, because the Bones palette
                         // already carries the skeleton pose.
-                        vm = Matrix.CreateRotationX(this.rotation.X + this.offsetRotation.X) *
+                        skinnedWorld = Matrix.CreateRotationX(this.rotation.X + this.offsetRotation.X) *
                                Matrix.CreateRotationY(this.rotation.Y + this.offsetRotation.Y) *
                                Matrix.CreateRotationZ(this.rotation.Z + this.offsetRotation.Z) *
                                Matrix.CreateScale(this.scale) *
                                Matrix.CreateTranslation(this.position) * worldMatrix;
 
-                        effect.Parameters["World"].SetValue(vm);
+                        effect.Parameters["World"].SetValue(skinnedWorld);
                         effect.Parameters["Bones"].SetValue(transforms);
 
 

@@ -35,7 +35,7 @@ namespace Pushy3D
 
         public override void Draw(GameTime gameTime)
         {
-            Vector2 point640360 = new Vector2(640, 360); //center screen
+            Vector2 screenCenter = new Vector2(640, 360); //center screen
             base.Draw(gameTime);
 
 
@@ -80,7 +80,7 @@ namespace Pushy3D
                                 {
                                     // Entry i sits at y = 360 + (i-1)*LineSpacing - 2 - offsetY.
                                     // With LineSpacing 30, i = 3 and offsetY 0, that is y = 418.
-                                    if (i > 0) tPos = new Vector2(200, point640360.Y + ((i - 1) * Pushy3D.menuFont.LineSpacing) - 2 - Pushy3D.offsetY);
+                                    if (i > 0) tPos = new Vector2(200, screenCenter.Y + ((i - 1) * Pushy3D.menuFont.LineSpacing) - 2 - Pushy3D.offsetY);
                                     spriteBatch.DrawString(t.Font, String.Format("#{0} {1}", i, c), tPos, t.Color);
                                     // Player entries are drawn again in red over the white copy. A
                                     // match needs a whole wrapped line equal to the player string.
