@@ -90,9 +90,7 @@ namespace Pushy3D
         /// </summary>
         public Texture2D LoadScreenshot(string contentName, StorageContainer container, GraphicsDeviceManager graphics)
         {
-            string filename = "";
-
-            filename = Path.Combine(container.Path, string.Format("{0}.image", contentName));
+            string filename = Path.Combine(container.Path, string.Format("{0}.image", contentName));
             if (!File.Exists(filename))
                 return null;
 

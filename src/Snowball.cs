@@ -20,7 +20,7 @@ namespace Pushy3D
         public int whoThrewMe = -1;
 
         /// <summary>
-        /// Gets and sets the movement speed of the player.
+        /// Gets and sets the movement speed of the snowball.
         /// </summary>
         public float moveSpeed = 105;
       

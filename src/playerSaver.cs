@@ -33,19 +33,19 @@ namespace Pushy3D
             // FileMode.Create overwrites any earlier save with the same name.
             string filename = Path.Combine(container.Path, string.Format("{0}.playerData", saveName));
             using FileStream stream = File.Open(filename, FileMode.Create, FileAccess.Write, FileShare.None);
-            BinaryWriter buffer = new BinaryWriter(stream, Encoding.UTF8);
+            BinaryWriter writer = new BinaryWriter(stream, Encoding.UTF8);
             // The field order of name, then level, then coins must match the read order in
             // LoadStats.
-            buffer.Write(save.name);
-            buffer.Write(save.currentLevel);
+            writer.Write(save.name);
+            writer.Write(save.currentLevel);
             // Exactly 200 coin flags are written. A shorter array throws and extra entries are
             // dropped.
             for (int i = 0; i < 200; i++)
             {
-                buffer.Write(save.starCoins[i]);
+                writer.Write(save.starCoins[i]);
             }
 
-            buffer.Close();
+            writer.Close();
             stream.Close(); 
         }
 
@@ -56,21 +56,20 @@ namespace Pushy3D
             // which callers must handle.
             if (!File.Exists(filename))
             {
-                playerData dummy = new playerData();
-                return dummy;
+                return new playerData();
             } 
             using FileStream stream = File.Open(filename, FileMode.OpenOrCreate, FileAccess.Read);
             playerData save = new playerData();
-            BinaryReader buffer = new BinaryReader(stream, Encoding.UTF8);
-            save.name = buffer.ReadString();
-            save.currentLevel = buffer.ReadInt32();
+            BinaryReader reader = new BinaryReader(stream, Encoding.UTF8);
+            save.name = reader.ReadString();
+            save.currentLevel = reader.ReadInt32();
             save.starCoins = new bool[200];
             for (int i = 0; i < 200; i++)
             {
-                save.starCoins[i] = buffer.ReadBoolean();
+                save.starCoins[i] = reader.ReadBoolean();
             }
             
-            buffer.Close();
+            reader.Close();
             stream.Close();
 
             return save;
