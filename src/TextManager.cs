@@ -147,19 +147,19 @@ namespace Pushy3D
                     var k = (int)(s.Length * w / dim.X);
                     if (k < 10) k = 10;
                     if (k > s.Length) k = s.Length;
-                    // Advances past characters IsAlpha accepts, then past those it rejects. The
+                    // Advances past characters IsNotLetter accepts, then past those it rejects. The
                     // cut only moves forward, so a line can be wider than w.
                     while (k < s.Length)
                     {
                         var ch = s[k];
-                        if (!IsAlpha(ch))
+                        if (!IsNotLetter(ch))
                             break;
                         ++k;
                     }
                     while (k < s.Length)
                     {
                         var ch = s[k];
-                        if (IsAlpha(ch))
+                        if (IsNotLetter(ch))
                             break;
                         ++k;
                     }
@@ -188,7 +188,7 @@ namespace Pushy3D
         /// True for every character outside A–Z and a–z, such as digits, spaces and punctuation.
         /// False for ASCII letters.
         /// </summary>
-        public static bool IsAlpha(char ch)
+        public static bool IsNotLetter(char ch)
         {
             return !(ch >= 'A' && (ch <= 'Z' || ch >= 'a') && ch <= 'z');
         }
