@@ -107,17 +107,17 @@ namespace Pushy3D
                     float speed = 15.0f;
                     // Ratio of 15 to the remaining distance, clamped to 0..1; it grows toward 1 as
                     // the tile nears its slot, e.g. 15 / 150 = 0.1 at 150 units away.
-                    Vector2 difference = new Vector2(speed / Vector3.Distance(Tiles[i].Position, destination), 0);
-                    difference.X = MathHelper.Clamp(difference.X, 0.0f, 1.0f);
+                    Vector2 blend = new Vector2(speed / Vector3.Distance(Tiles[i].Position, destination), 0);
+                    blend.X = MathHelper.Clamp(blend.X, 0.0f, 1.0f);
 
-                    float distance_travelled = difference.X;
+                    float scaler = blend.X;
 
                     float final_speed = 0.02f;
                     // A slower final speed is used when Pushy3D.usingMemoryUnit is set.
                     if (Pushy3D.usingMemoryUnit) final_speed = 0.015f;
                     // SmoothStep from 50 down to 5 slows the tile as it closes in: far away about
                     // 50 * 16 ms * 0.02 = 16 units per frame, near the end about 1.6.
-                    speed = MathHelper.SmoothStep(50, 5, distance_travelled) * time * final_speed;
+                    speed = MathHelper.SmoothStep(50, 5, scaler) * time * final_speed;
 
                     //Move Tile towards new destination
                     if (Tiles[i].Position.X > destination.X) Tiles[i].Position.X -= speed;
